@@ -1,0 +1,9 @@
+namespace FXKernel
+{
+	public class Class1
+	{
+		public Class1()
+		{
+		}
+	}
+}

@@ -1,0 +1,522 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace FXKernel
+{
+	/// <summary>パース器が理解する記述語。</summary>
+	public class FullWord
+	{
+		SSymbol myTop;  // 変数名･関数名の記録空間
+		SSymbol myBottom;  //　自由スタック空間
+		int myAreaSize;
+		int myMaxUse;
+		SSymbol[] myWordTable;
+
+		public FullWord(SSymbol wd) {
+			myTop=wd;
+			myBottom=wd;
+			myAreaSize=300;
+			myMaxUse=0;
+			myWordTable=new SSymbol[myAreaSize];
+			this.AssignSystemFunction(0,
+				"print", 8, 1, DataType.kSTRING);
+			this.AssignSystemFunction(0,
+				"printEx", 95, 1, DataType.kSTRING);
+			this.AssignSystemFunction(0,
+				"input", 23, 0, DataType.kSTRING);
+			this.AssignSystemFunction(0,
+				"+ [二項]", 4, 2, 13);
+			this.AssignSystemFunction(0,
+				"- [二項]", 5, 2, 13);
+			this.AssignSystemFunction(0,
+				"- [単項]", 106, 1, 13); // 単項マイナス演算子
+			this.AssignSystemFunction(0,
+				"*", 6, 2, 13);
+			this.AssignSystemFunction(0,
+				"/", 7, 2, 13);
+			this.AssignSystemFunction(0,
+				"=", 115, 2, 13);
+			this.AssignSystemFunction(0,
+				":=", 22, 2, 13);
+			this.AssignSystemFunction(0,
+				"<", 49, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				">", 48, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"＜", 49, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"＞", 48, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"<=", 51, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"≦", 51, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				">=", 50, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"≧", 50, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"=/=", 53, 2, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"==", 52, 20, DataType.kBOOL);
+			this.AssignSystemFunction(0,
+				"#", 93, 2, DataType.kGENERATOR);
+			this.AssignSystemFunction(0,
+				"←", 94, 2, 13); // 旧形式の代入演算子
+			this.AssignSystemFunction(0, "atan", 84, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "atan2", 114, 2, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "sin", 108, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "cos", 109, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "tan", 110, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "sqrt", 111, 1, DataType.kDOUBLEVAL); // 平方根
+
+			this.AssignSystemFunction(0,
+				"forms", 75, 1, 13);
+			this.AssignSystemFunction(DataType.kINTVAL, // this型 メソッドと見なされる
+				"toString", 40, 3, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kSTRING, // this型 メソッドと見なされる
+				"toInteger", 68, 2, DataType.kINTVAL);
+			this.AssignSystemFunction(DataType.kSTRING, // this型 メソッドと見なされる
+				"toDouble", 41, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kFORM, // this型 メソッドと見なされる
+				"controls", 76, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"new", 46, 10, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"load", 10, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"show", 11, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"resize", 13, 10, 13); // リゾリューション設定メソッド
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"resizeHeight", 35, 10, 13); // 高さだけ伸ばす設定メソッド
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"resizeWidth", 36, 10, 13); // 幅だけ伸ばす設定メソッド
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawString", 37, 10, 13); // ｘ,ｙ位置から文字描画
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawStringFont", 38, 10, 13); // ｘ,ｙ位置から書体でフォント文字描画
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"penColor", 105, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifYear", 24, 2, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifMonth", 25, 2, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifDay", 26, 2, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifHour", 27, 2, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifMinute", 28, 2, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifSecond", 29, 2, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifDateTime", 30, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifISO", 31, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifExposureTime", 32, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"flipImage", 121, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"rotateImage", 122, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"rotateCopyImage", 123, 5, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"exifModel", 33, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"save", 39, 3, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawSphereMesh", 96, 6, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawEquator", 97, 5, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"setResolution", 98, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"getResolution", 99, 0, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"ECProjection", 112, 5, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"ECProjectionMesh", 113, 4, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"fillColor", 47, 10, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"centerScan", 54, 2, DataType.kBOOL);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"centerX", 55, 0, DataType.kINTVAL);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"centerY", 56, 0, DataType.kINTVAL);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"radius", 57, 0, DataType.kINTVAL);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"setCenterX", 85, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"setCenterY", 86, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"setRadius", 87, 1, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"blockCopy", 60, 10, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"width", 61, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"height", 62, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"getClipboardBitmap", 63, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"setClipboard", 64, 2, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"createHistgram", 66, 5, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"createSeeingGraph", 67, 4, 13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"seeingLevel", 91, 0, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"equalityLevel", 92, 0, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawScaleLongitude", 100, 5,
+				13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawScaleLatitude", 101, 5,
+				13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawEWLine", 102, 2,
+				13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawEWSign", 103, 4,
+				13);
+			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
+				"drawNSSign", 104, 4,
+				13);
+			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
+				"toMJD", 42, 2, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
+				"calcP", 43, 2, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
+				"calcB0", 44, 2, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
+				"calcL0", 45, 2, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(DataType.kCONTROL, 
+				"setText", 77, 2, 13);
+			this.AssignSystemFunction(DataType.kCONTROL, 
+				"getText", 78, 1, DataType.kSTRING);
+			this.AssignSystemFunction(DataType.kCONTROL, 
+				"setInteger", 80, 2, 13);
+			this.AssignSystemFunction(DataType.kCONTROL, 
+				"getInteger", 81, 1, DataType.kINTVAL);
+			this.AssignSystemFunction(DataType.kCONTROL, 
+				"showImage", 79, 1, 13);
+			this.AssignSystemFunction(0, 
+				"getExtention", 116, 0, DataType.kSTRING);
+			this.AssignSystemFunction(0, 
+				"withoutExtention", 117, 0, DataType.kSTRING);
+			this.AssignSystemFunction(0, 
+				"getDirectoryName", 118, 0, DataType.kSTRING);
+			this.AssignSystemFunction(0, 
+				"now", 119, 0, DataType.kDATETIME);
+			this.AssignSystemFunction(DataType.kCONTROL, // this型 メソッドと見なされる
+				"addMenu", 120, 2, 13);
+		}
+
+		// 文字列名称の変数または関数を探索する。
+		public int findSystemFunction(string fname) {
+			if (fname=="") {
+				return(-1);
+			}
+			else {
+				for (int i=0; i<myAreaSize; i++) {
+					if (myWordTable[i]==null) continue;
+					if (myWordTable[i].VariableName==fname) {
+						if (myWordTable[i].VarType==DataType.kSYSTEMFUNCTION) {
+							return(myWordTable[i].GetSystemFunction().funcNo);
+						}
+					}
+				}
+				return(-1);
+			}
+		}
+
+		public int findUserFunction(string fname) {
+			if (fname=="") {
+				return(-1);
+			}
+			else {
+				for (int i=0; i<myAreaSize; i++) {
+					if (myWordTable[i]==null) continue;
+					if (myWordTable[i].VariableName==fname) {
+						if (myWordTable[i].VarType==DataType.kUSERFUNCTION) {
+							return(myWordTable[i].GetUserFunction().funcNo);
+						}
+					}
+				}
+				return(-1);
+			}
+		}
+		public int findFuncOrMethod(string fname) {
+			if (fname=="") {
+				return(-1);
+			}
+			else {
+				for (int i=0; i<myAreaSize; i++) {
+					if (myWordTable[i]==null) continue;
+					if (myWordTable[i].VariableName==fname) {
+						if (myWordTable[i].VarType==DataType.kUSERFUNCTION) {
+							return(myWordTable[i].GetUserFunction().classType);
+						}
+						if (myWordTable[i].VarType==DataType.kSYSTEMFUNCTION) {
+							return(myWordTable[i].GetSystemFunction().classType);
+						}
+					}
+				}
+				return(-1);
+			}
+		}
+		public int findFunctionArgCount(string fname) {
+			if (fname=="") {
+				return(-1);
+			}
+			else {
+				for (int i=0; i<myAreaSize; i++) {
+					if (myWordTable[i]==null) continue;
+					if (myWordTable[i].VariableName==fname) {
+						if (myWordTable[i].VarType==DataType.kSYSTEMFUNCTION) {
+							return(myWordTable[i].GetSystemFunction().argc);
+						}
+						if (myWordTable[i].VarType==DataType.kUSERFUNCTION) {
+							return(myWordTable[i].GetUserFunction().argc);
+						}
+					}
+				}
+				return(-1);
+			}
+		}
+
+		public bool Enabled(int ix) {
+			return(myWordTable[ix]!=null);
+		}
+
+		public SSymbol this[int ix] {
+			get {
+				if (myWordTable[ix]==null) {
+					MessageBox.Show("初期化されていないメモリをアクセスしようとしました。 ADR="+ix.ToString(),
+						"DataRAM", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+					return(null);
+				}
+				else return(myWordTable[ix]);
+			}
+		}
+
+		public int Size
+		{
+			get
+			{
+				return myAreaSize;
+			}
+		}
+
+		////  配列の索引IX を返す。ADDRESSではないことに注意！！！
+
+		public int SerchVarName(string varName)
+		{
+			for(int ix=myMaxUse; ix>=0; ix--) {
+				if (myWordTable[ix]==null) continue;
+
+				if (myWordTable[ix].VariableName==varName) {
+					return(ix);
+				}
+			}
+			return(-1);
+		}
+
+		public int AllocStack(int size) {
+			if (myAreaSize < myMaxUse+size) {
+				return(-1);  // スタック領域をオーバーフロー
+			}
+			else {
+				myWordTable[myMaxUse++]=new SSymbol("", DataType.kMEMORY, "(local)"); // 管理属性だけ書き入る
+				int for_return=myMaxUse;
+				DataOfHeapManagement tinyok=new DataOfHeapManagement(myMaxUse, myMaxUse+size-1);
+				myWordTable[for_return-1].VarSet(tinyok, false);
+				myMaxUse+=size;
+				return(for_return);
+			}
+		}
+
+		public int ExtendStack(int baseAddr) {
+			if (baseAddr<=0) {
+				return(-1);
+			}
+			else if (myWordTable[baseAddr-1]==null) {
+				return(-1);
+			}
+			else if (myWordTable[baseAddr-1].VarType==DataType.kMEMORY) {
+				myWordTable[baseAddr-1].GetHeapManagement().heapEnd++;
+				myMaxUse++;
+				return(myWordTable[baseAddr-1].GetHeapManagement().heapEnd);
+			}
+			else {
+				return(-1);  // BaseAddressのチェック！
+			}
+		}
+
+		public int DeallocStack(int baseAddr) {
+			if (baseAddr<=1) {
+				return(-1); // ヒープの先頭だけには言及しない。
+			}
+			else if (myWordTable[baseAddr-1]==null) {
+				return(-1);  // toAddressのobjectが存在しない
+			}
+			else if (myWordTable[baseAddr-1].VarType==DataType.kMEMORY) {
+				DataOfHeapManagement fo=myWordTable[baseAddr-1].GetHeapManagement();
+				if (fo==null) ;
+				else {
+					for (int i=fo.heapStart; i<=fo.heapEnd; i++) {
+						if (myWordTable[i]==null) continue;
+						myWordTable[i].Dispose();
+						myWordTable[i]=null; // 空き領域として、回収する。
+					}
+				}
+				myMaxUse=baseAddr-1;  // 呼び出し側の状態に戻す
+				myWordTable[baseAddr-1].Dispose(); // 自分自身も片付けて、管理属性も消滅させる
+				return(1);
+			}
+			else {
+				return(-1);  // toAddressのオブジェクトが不正
+			}
+		}
+	
+		public int AssignVariable(int baseIx, int offset, int dType, string componentName) {
+			if (myAreaSize < (myMaxUse+offset)) {
+				return(-1);  // オーバーフロー
+			}
+			else {
+				myWordTable[baseIx+offset]=new SSymbol("", dType, componentName); // 名前なし、スタック領域のオフセットに配置
+				return(0);
+			}
+		}
+
+		// 関数リターン型にUnknownを指定できる。
+		// 未定義の値の型
+		//     selfなら、自分の値
+		//     myReturn(global)なら、委ねられる値
+		public int AssignVariable(string varName, string varTypeString, string componentName) {
+			int index=myMaxUse;
+			// 変数宣言だけだから、データは未定義なのだ。
+			if (varTypeString=="Unknown") {
+				myWordTable[index]=new SSymbol(varName, DataType.kBITMAP, componentName); // 非保証型に対しては「自由型」を割り当てる
+				myMaxUse++;
+				return(1); //  型情報の読み込み前なので、保留
+			}
+			else {
+				int vType=DataType.GetTypeCode(varTypeString); // 正規化しておいて、本当の変数の型を得る
+				if (vType<0) return(-2);  // 未知の型名である
+				else {
+					myWordTable[index]=new SSymbol(varName, vType, componentName);
+					myMaxUse++;
+					return(1); // 型情報が読み込み済みなのでＯＫ。目的の型で宣言
+				}
+			}
+		}
+
+		// 表層構文的には関数の引数宣言と同一である。
+		public int AssignVariable(int Ix, string varName, string varTypeString) {
+			if (varTypeString=="Unknown") {
+				myWordTable[Ix]=new SSymbol(varName, DataType.kBITMAP, "(local)"); // 非保証型に対しては「自由型」を割り当てる
+			}
+			else {
+				int vType=DataType.GetTypeCode(varTypeString); // 正規化しておいて、本当の変数の型を得る
+				if (vType<0) return(-2);  // 未知の型名である
+				myWordTable[Ix]=new SSymbol(varName, vType, "(local)");
+			}
+			return(Ix);
+		}
+
+		public int AssignValueTypeName(string typeName, int typeValue) {
+			return(-1);
+		}
+
+		public int AssignSystemFunction(int classType, string funcName, int funcNo, int argc, int returnType) {
+			if (myMaxUse < myAreaSize) {
+				int index=myMaxUse;
+				myWordTable[index]=new SSymbol(funcName, DataType.kSYSTEMFUNCTION, "System");
+				DataOfSystemFunction fn=new DataOfSystemFunction();
+				fn.funcNo=funcNo;
+				fn.returnType=returnType;
+				fn.argc=argc;
+				fn.classType=classType;
+				myWordTable[index].VarSet(fn, true); // 再代入不能(locked)
+				myMaxUse++;
+				return(index);
+			}
+			else return(-1); // 表を作りすぎ
+		}
+
+		public int AssignUserFunction(string argComponentName, int classType, string funcName,
+																	int funcAddr, int argc, int returnType) {
+			if (myMaxUse < myAreaSize) {
+				int index=myMaxUse;
+				myWordTable[index]=new SSymbol(funcName, DataType.kUSERFUNCTION, argComponentName);
+				DataOfUserFunction fn=new DataOfUserFunction();
+				fn.funcNo=funcAddr;
+				fn.returnType=returnType;
+				fn.argc=argc;
+				fn.classType=classType;
+				myWordTable[index].VarSet(fn, true); // 再代入不能
+				myMaxUse++;
+				return(index);
+			}
+			else return(-1); // 表を作りすぎ
+		}
+
+		public int UpdateUserFunction(string argComponentName, int ix, int classType, string funcName,
+																	int funcAddr, int argc, int returnType) {
+			{
+				DataOfUserFunction fn=new DataOfUserFunction();
+				fn.funcNo=funcAddr;
+				fn.returnType=returnType;
+				fn.argc=argc;
+				myWordTable[ix].componentName=argComponentName; // 最終型情報に更新
+				myWordTable[ix].VarSet(fn, true); // 再代入不能
+				return(ix);
+			}
+		}
+
+		//　所属名に基づき、複数の定義を抹消する
+		public void Forget(string argComponentName) {
+			for(int i=0; i<myMaxUse; i++) {
+				if (myWordTable[i]==null) continue;
+
+				if (myWordTable[i].componentName==argComponentName) {
+						myWordTable[i].Dispose(); // 識別先の動的領域を回収
+						myWordTable[i]=null; // GCの配慮
+				}
+			}
+		}
+
+		public string DefinedSymbols() {
+			string for_return="";
+			for(int i=0; i<=myMaxUse; i++) {
+				for_return=for_return+"/"+i.ToString("D6")+" ";
+				if (myWordTable[i]==null) {
+					for_return+="(N/A)\n";
+				}
+				else {
+					for_return+=myWordTable[i].VariableName;
+					for_return=for_return+" : "+(DataType.GetTypeName(myWordTable[i].VarType));
+					switch (myWordTable[i].VarType) {
+					case DataType.kINTVAL:
+						for_return=for_return+" = "+myWordTable[i].GetInteger().ToString();
+						break;
+					case DataType.kBOOL:
+						break;
+					case DataType.kSYSTEMFUNCTION:
+						break;
+					case DataType.kUSERFUNCTION:
+						break;
+					}
+					if (myWordTable[i].componentName!="") for_return=for_return+" @ "+myWordTable[i].componentName;
+					for_return+="\n";
+				}
+			}
+			return(for_return);
+		}
+	}
+}
