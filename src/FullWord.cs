@@ -474,6 +474,7 @@ namespace FXKernel
 				fn.returnType=returnType;
 				fn.argc=argc;
 				myWordTable[ix].componentName=argComponentName; // 最終型情報に更新
+				myWordTable[ix].FixedConst=false; // 定義時の仮登録のロックを外して更新する
 				myWordTable[ix].VarSet(fn, true); // 再代入不能
 				return(ix);
 			}

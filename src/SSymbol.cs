@@ -25,6 +25,7 @@ namespace FXKernel
 		}
 
 		public void FixType(int vType) {
+			myVarType=vType;
 			assignObject(vType);
 		}
 

@@ -2145,7 +2145,7 @@ namespace FXKernel
 
         private bool cmdExecCall()
         {
-            stack.dropToAnchor();
+            stack.returnValue(dram);
             return true;
         }
 
@@ -2700,7 +2700,7 @@ namespace FXKernel
                 switch (dram[iv].VarType)
                 {
                 case DataType.Integer:
-                    argBool = dram[iv].GetInteger() == 0;
+                    argBool = dram[iv].GetInteger() != 0;
                     break;
                 case DataType.Boolean:
                     argBool = dram[iv].GetBoolean();
@@ -2712,7 +2712,7 @@ namespace FXKernel
             }
             else if (argVarType == DataType.Integer)
             {
-                argBool = stack.getArgInteger(0, dram) == 0;
+                argBool = stack.getArgInteger(0, dram) != 0;
             }
             else if (argVarType == DataType.Boolean)
             {
@@ -2749,7 +2749,7 @@ namespace FXKernel
                 switch (dram[iv].VarType)
                 {
                 case DataType.Integer:
-                    argBool = dram[iv].GetInteger() == 0;
+                    argBool = dram[iv].GetInteger() != 0;
                     break;
                 case DataType.Boolean:
                     argBool = dram[iv].GetBoolean();
@@ -2761,7 +2761,7 @@ namespace FXKernel
             }
             else if (argVarType == DataType.Integer)
             {
-                argBool = stack.getArgInteger(0, dram) == 0;
+                argBool = stack.getArgInteger(0, dram) != 0;
             }
             else if (argVarType == DataType.Boolean)
             {
@@ -2773,7 +2773,7 @@ namespace FXKernel
                 return false;
             }
             stack.dropToAnchor();
-            if (argBool) pc = adr;
+            if (!argBool) pc = adr;
             return true;
         }
 
@@ -3019,36 +3019,36 @@ namespace FXKernel
             switch (dram[iv].VarType)
             {
             case DataType.Integer:
-                i = stack.getArgInteger(1 + adr, dram);
+                i = stack.getArgInteger(adr, dram);
                 dram[iv].VarSet(i, true);
                 break;
             case DataType.String:
-                s = stack.getArgString(1 + adr, dram);
+                s = stack.getArgString(adr, dram);
                 dram[iv].VarSet(s, true);
                 break;
             case DataType.DateTime:
-                dt = stack.getArgDateTime(1 + adr, dram);
+                dt = stack.getArgDateTime(adr, dram);
                 dram[iv].VarSet(dt, true);
                 break;
             case DataType.Double:
-                d = stack.getArgDouble(1 + adr, dram);
+                d = stack.getArgDouble(adr, dram);
                 dram[iv].VarSet(d, true);
                 break;
             case DataType.Form:
-                s = stack.getArgForms(1 + adr, dram);
+                s = stack.getArgForms(adr, dram);
                 dram[iv].VarSet(s, true);
                 break;
             case DataType.Color:
-                int argType = stack.getArgType(1 + adr);
+                int argType = stack.getArgType(adr);
                 switch (argType)
                 {
                 case DataType.Color:
                     setErrorMessage(fnc, DataType.GetTypeName(t0) + "関数の引数取得: 代入可能な値ではありません。");
                     return false;
                 case DataType.Integer:
-                    r = stack.getArgInteger(1 + adr, dram);
-                    g = stack.getArgInteger(2+adr, dram);
-                    b = stack.getArgInteger(3+adr, dram);
+                    r = stack.getArgInteger(adr, dram);
+                    g = stack.getArgInteger(1 + adr, dram);
+                    b = stack.getArgInteger(2 + adr, dram);
                     if(r<0) r=0;
                     if(r>255) r=255;
                     if(g<0) g=0;

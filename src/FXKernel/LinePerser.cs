@@ -37,6 +37,64 @@ namespace FXKernel
 			writeCounter = 0;
 		}
 
+		private static readonly string[] longSigns = { "=/=", ":=", "<=", ">=", "==", "!=", "(*", "*)" };
+		private const string wideSigns = "・×／÷＜＞≦≧＝≠∧∨←";
+
+		// 一行を語に分けて wordlist に入れる
+		public void SetLine(string line)
+		{
+			clear();
+			lineCount++;
+			if (line == null) return;
+			string word = "";
+			for (int ix=0;ix<line.Length;ix++)
+			{
+				char ch = line[ix];
+				string sign = null;
+				if (ch == '.' && word != "" && isNumberString(word))
+				{
+					word += ch;
+					continue;
+				}
+				if (ch == '"')
+				{
+					int close = line.IndexOf('"', ix + 1);
+					if (close < 0) close = line.Length - 1;
+					sign = line.Substring(ix, close - ix + 1);
+				}
+				else if (isSign(ch) || wideSigns.IndexOf(ch) >= 0)
+				{
+					sign = ch.ToString();
+					foreach (string s in longSigns)
+					{
+						if (string.CompareOrdinal(line, ix, s, 0, s.Length) == 0)
+						{
+							sign = s;
+							break;
+						}
+					}
+				}
+				else if (!char.IsWhiteSpace(ch))
+				{
+					word += ch;
+					continue;
+				}
+				addWord(word);
+				word = "";
+				if (sign != null)
+				{
+					addWord(sign);
+					ix += sign.Length - 1;
+				}
+			}
+			addWord(word);
+		}
+
+		private void addWord(string word)
+		{
+			if (word != "") wordlist[writeCounter++] = word;
+		}
+
 		public string GetWord()
 		{
 			if (commentMode)

@@ -108,6 +108,37 @@ namespace FXKernel {
           }
         }
       }
+			// 戻り値伝搬: 関数の値(最上位)を、ゴミ回収用と呼び出し側のアンカーまで落とした後に積み直す
+			public void returnValue(FullWord dram) {
+				int ty = DataType.none;
+				int iv = 0;
+				object ov = null;
+				if(sp>0 && mainTypeStack[sp-1]!=DataType.anchor) {
+					ty = mainTypeStack[sp-1];
+					iv = mainIntStack[sp-1];
+					ov = mainObjectValue[sp-1];
+				}
+				if(ty==DataType.varData) {
+					ty = dram[iv].VarType;
+					switch(ty) {
+						case DataType.intData: iv = dram[iv].GetInteger(); break;
+						case DataType.doubleData: ov = new DataOfDouble(); ((DataOfDouble)ov).doubleValue = dram[iv].GetDouble(); break;
+						case DataType.stringData: ov = new DataOfString(); ((DataOfString)ov).stringValue = dram[iv].GetString(); break;
+						case DataType.boolData: ov = new DataOfBoolean(); ((DataOfBoolean)ov).boolValue = dram[iv].GetBoolean(); break;
+						case DataType.timeData: ov = new DataOfDateTime(); ((DataOfDateTime)ov).dateTimeValue = dram[iv].GetDateTime(); break;
+						case DataType.colorData: ov = new DataOfColor(); ((DataOfColor)ov).colorValue = dram[iv].GetColor(); break;
+						case DataType.colorBufferData: ov = new ColorBuffer(dram[iv].GetBitmap()); break;
+						default: ty = DataType.varData; break;
+					}
+				}
+				dropToAnchor();
+				dropToAnchor();
+				if(ty==DataType.none) return;
+				mainTypeStack[sp] = ty;
+				mainIntStack[sp] = iv;
+				mainObjectValue[sp] = ov;
+				sp++;
+			}
 			// get by object value
 			private double getByDouble(int ix) {
 				return ((DataOfDouble)mainObjectValue[ix]).doubleValue;
@@ -1849,7 +1880,7 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("GT");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(kindTypeArg0,dram);
+				norm |= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(1);
 				dropToAnchor();
@@ -1866,7 +1897,7 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("LT");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(kindTypeArg0,dram);
+				norm |= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(2);
 				dropToAnchor();
@@ -1882,7 +1913,7 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("GE");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(kindTypeArg0,dram);
+				norm |= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(3);
 				dropToAnchor();
@@ -1899,7 +1930,7 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("LE");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(kindTypeArg0,dram);
+				norm |= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(4);
 				dropToAnchor();
@@ -1916,7 +1947,7 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("EQ");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(kindTypeArg0,dram);
+				norm |= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(5);
 				dropToAnchor();
@@ -1933,7 +1964,7 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("NE");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(kindTypeArg0,dram);
+				norm |= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(6);
 				dropToAnchor();
