@@ -44,19 +44,14 @@ namespace FXKernel
 			using (Bitmap loaded = new Bitmap(file))
 			{
 				Exif.GetData(loaded);
-				bmp = new Bitmap(loaded);
-				bmp.SetResolution(loaded.HorizontalResolution, loaded.VerticalResolution);
+				bmp = copyOf(loaded);
 			}
 			PictureName = file;
 		}
 
 		public ColorBuffer(ColorBuffer cb) : this()
 		{
-			if (cb.bmp != null)
-			{
-				bmp = new Bitmap(cb.bmp);
-				bmp.SetResolution(cb.bmp.HorizontalResolution, cb.bmp.VerticalResolution);
-			}
+			if (cb.bmp != null) bmp = copyOf(cb.bmp);
 			PictureName = cb.PictureName;
 			Exif = cb.Exif;
 			FontName = cb.FontName;
@@ -81,6 +76,14 @@ namespace FXKernel
 		{
 			if (bmp != null) bmp.Dispose();
 			bmp = null;
+		}
+
+		// 解像度も写した複製
+		private static Bitmap copyOf(Bitmap b)
+		{
+			Bitmap copy = new Bitmap(b);
+			if (b.HorizontalResolution > 0) copy.SetResolution(b.HorizontalResolution, b.VerticalResolution);
+			return copy;
 		}
 
 		#region 画素の読み書き
@@ -189,7 +192,7 @@ namespace FXKernel
 		public void resize(int w, int h)
 		{
 			Bitmap resized = new Bitmap(w, h, PixelFormat.Format32bppArgb);
-			resized.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
+			if (bmp.HorizontalResolution > 0) resized.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
 			using (Graphics g = Graphics.FromImage(resized))
 			{
 				g.InterpolationMode = InterpolationMode.HighQualityBicubic;

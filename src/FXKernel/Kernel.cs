@@ -410,9 +410,12 @@ namespace FXKernel
 			return myDataRam.DefinedSymbols();
 		}
 
+		// Download が取りに行くサイト
+		public string DownloadSite = "http://sources.example/fsssrc/";
+
 		public int Download(string webname, string sourceProgramName)
 		{
-			string url = "http://sources.example/fsssrc/" + webname;
+			string url = DownloadSite + webname;
 			int err = 0;
 			WebClient wc = new WebClient();
 			try
@@ -603,10 +606,7 @@ namespace FXKernel
 			{
 				myPgmSrc[ix] = new SourceStacker();
 			}
-			else
-			{
-				myPgmSrc[ix].ReloadText(src);
-			}
+			myPgmSrc[ix].ReloadText(src);
 		}
 
 	}

@@ -820,26 +820,11 @@ namespace FXKernel {
 		// CR,LF,CR+LFどれも行の区切りとして扱う
 		public void ReloadText(string st) {			
 			Clear();
-			int stlen = st.Length;
-			int psFHead = 0;
-			int psEnd = 0;
-			for(int i = 0 ; i < stlen ; i ++ ) {
-				if(st[i]=='\r'|st[i]=='\n') {
-					if(i == 0) continue;
-					if(psEnd == psFHead) {
-						//改行文字始まり
-						psFHead = psEnd + 1;
-					}else {
-						if(pos == 0) {
-							src[pos++] = st.Substring(0,i - psFHead);
-						}else {
-							src[pos++] = st.Substring(psFHead,i - psFHead-1);
-						}
-						myMaxLine++;
-						psEnd = i;
-						psFHead = i;
-					}
-				}
+			string[] lines = st.Replace("\r\n","\n").Replace('\r','\n').Split('\n');
+			int count = lines.Length;
+			if(lines[count - 1] == "")count--;	// 最後の改行の後ろは行ではない
+			for(int i = 0 ; i < count ; i ++ ) {
+				AddLine(lines[i]);
 			}
 		}
 	}
