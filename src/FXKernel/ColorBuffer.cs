@@ -189,18 +189,38 @@ namespace FXKernel
 			}
 		}
 
+		// 双一次補間で w×h に拡大縮小する
 		public void resize(int w, int h)
 		{
+			int[] src = getPixels(bmp);
+			int sw = bmp.Width;
+			int sh = bmp.Height;
+			int[] px = new int[w * h];
+			for (int y = 0; y < h; y++)
+			{
+				double fy = Math.Max(0, Math.Min(sh - 1, (y + 0.5) * sh / h - 0.5));
+				int y0 = (int)fy;
+				int y1 = Math.Min(y0 + 1, sh - 1);
+				for (int x = 0; x < w; x++)
+				{
+					double fx = Math.Max(0, Math.Min(sw - 1, (x + 0.5) * sw / w - 0.5));
+					int x0 = (int)fx;
+					int x1 = Math.Min(x0 + 1, sw - 1);
+					int p = 0;
+					for (int shift = 0; shift < 32; shift += 8)
+					{
+						double top = ((src[y0 * sw + x0] >> shift) & 255) * (x0 + 1 - fx) + ((src[y0 * sw + x1] >> shift) & 255) * (fx - x0);
+						double bottom = ((src[y1 * sw + x0] >> shift) & 255) * (x0 + 1 - fx) + ((src[y1 * sw + x1] >> shift) & 255) * (fx - x0);
+						p |= (int)Math.Round(top * (y0 + 1 - fy) + bottom * (fy - y0)) << shift;
+					}
+					px[y * w + x] = p;
+				}
+			}
 			Bitmap resized = new Bitmap(w, h, PixelFormat.Format32bppArgb);
 			if (bmp.HorizontalResolution > 0) resized.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
-			using (Graphics g = Graphics.FromImage(resized))
-			{
-				g.InterpolationMode = InterpolationMode.HighQualityBicubic;
-				g.PixelOffsetMode = PixelOffsetMode.HighQuality;
-				g.DrawImage(bmp, 0, 0, w, h);
-			}
 			bmp.Dispose();
 			bmp = resized;
+			setPixels(px);
 		}
 
 		public void resizeWidth(int w)
@@ -225,7 +245,18 @@ namespace FXKernel
 		// 0 なら左右反転、それ以外は上下反転
 		public void FlipImage(int a)
 		{
-			bmp.RotateFlip(a == 0 ? RotateFlipType.RotateNoneFlipX : RotateFlipType.RotateNoneFlipY);
+			int[] px = getPixels(bmp);
+			int[] flipped = new int[px.Length];
+			int w = bmp.Width;
+			int h = bmp.Height;
+			for (int y = 0; y < h; y++)
+			{
+				for (int x = 0; x < w; x++)
+				{
+					flipped[y * w + x] = a == 0 ? px[y * w + (w - 1 - x)] : px[(h - 1 - y) * w + x];
+				}
+			}
+			setPixels(flipped);
 		}
 
 		// 引数は時計回りの 1/4 回転の数

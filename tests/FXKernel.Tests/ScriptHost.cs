@@ -22,6 +22,23 @@ namespace FXKernel.Tests
 			return k.resultString;
 		}
 
+		// Runs each line; the results of the lines that printed or failed
+		public List<string> RunAll(params string[] commands)
+		{
+			List<string> results = new List<string>();
+			foreach (string command in commands)
+			{
+				string result = Run(command);
+				if (!string.IsNullOrEmpty(result)) results.Add(result);
+			}
+			return results;
+		}
+
+		public static string TempFile(string extension)
+		{
+			return Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
+		}
+
 		public static string WriteScript(string text)
 		{
 			string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");

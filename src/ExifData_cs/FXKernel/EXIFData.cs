@@ -147,7 +147,7 @@ namespace FXKernel {
 			index = Array.IndexOf(propList, (int)272);
 			if (index != -1) {
 				pItem = (PropertyItem)bmp.PropertyItems[index];
-				ExifModel = Encoding.ASCII.GetString(pItem.Value).ToUpper();
+				ExifModel = Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0').ToUpper();
 			} else {
 				ExifModel = "N/A";
 			}
@@ -156,7 +156,7 @@ namespace FXKernel {
 			index = Array.IndexOf(propList, (int)271);
 			if (index != -1) {
 				pItem = (PropertyItem)bmp.PropertyItems[index];
-				ExifMaker = Encoding.ASCII.GetString(pItem.Value).ToUpper();
+				ExifMaker = Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0').ToUpper();
 			} else {
 				ExifMaker = "N/A";
 			}

@@ -1,0 +1,143 @@
+using System.Drawing;
+using System.IO;
+using FXKernel;
+using Xunit;
+
+namespace FXKernel.Tests
+{
+	public class ImageTests
+	{
+		private static Color pixel(string file, int x, int y)
+		{
+			using (Bitmap b = new Bitmap(file))
+			{
+				return b.GetPixel(x, y);
+			}
+		}
+
+		private static void assertRgb(int r, int g, int b, Color c)
+		{
+			Assert.Equal(new[] { r, g, b }, new[] { (int)c.R, (int)c.G, (int)c.B });
+		}
+
+		[Fact]
+		public void ScriptDrawsTransformsAndSavesAnImage()
+		{
+			string png = ScriptHost.TempFile(".png");
+			string jpg = ScriptHost.TempFile(".jpg");
+			ScriptHost host = new ScriptHost();
+			Assert.Equal(new[] { "60", "300" }, host.RunAll(
+				"img : Bitmap",
+				"mark : Bitmap",
+				"img := Bitmap(200, 100)",
+				"img.fillColor(Color(0, 0, 100))",
+				"img.penColor(Color(255, 255, 255))",
+				"img.drawString(150, 70, \"Sun\")",
+				"img.resize(100, 50)",
+				"img.resizeWidth(120)",
+				"img.resizeHeight(60)",
+				"mark := Bitmap(10, 10)",
+				"mark.fillColor(Color(200, 0, 0))",
+				"img.blockCopy(mark, 0, 0, 0, 0, 10, 10)",
+				"img.flipImage(0)",
+				"img.rotateImage(1)",
+				"img := img + 20",
+				"img := img + mark",
+				"img.setResolution(300)",
+				"print(img.width())",
+				"print(img.getResolution())",
+				"img.save(\"" + png + "\", 0)",
+				"img.save(\"" + jpg + "\", 90)"));
+			using (Bitmap saved = new Bitmap(png))
+			{
+				Assert.Equal(new Size(60, 120), saved.Size);
+				// background: red 100 + 20, and + the mark's 0,0,200 where the mark overlaps (x<10, y<10)
+				assertRgb(120, 20, 20, saved.GetPixel(30, 60));
+				assertRgb(120, 20, 220, saved.GetPixel(5, 5));
+				assertRgb(120, 20, 20, saved.GetPixel(59, 0));
+				assertRgb(120, 20, 20, saved.GetPixel(0, 119));
+				// the mark copied to the top left went to the top right by the flip, then to the bottom right by the turn
+				assertRgb(20, 20, 220, saved.GetPixel(55, 115));
+			}
+			using (Bitmap saved = new Bitmap(jpg))
+			{
+				Assert.Equal(new Size(60, 120), saved.Size);
+				Color c = saved.GetPixel(30, 60);
+				Assert.InRange(c.R, 110, 130);
+				Assert.InRange(c.B, 10, 30);
+			}
+		}
+
+		[Fact]
+		public void SavingNeedsANameAndAKnownExtension()
+		{
+			ScriptHost host = new ScriptHost();
+			host.RunAll("img : Bitmap", "img := Bitmap(8, 8)");
+			Assert.Contains("保存ファイル名が指定されていません。", host.Run("img.save(\"\", 0)"));
+			Assert.Contains("保存ファイル名の拡張子が正しくありません。", host.Run("img.save(\"x.abc\", 0)"));
+		}
+
+		[Fact]
+		public void JpegQualityIsHandedToTheEncoder()
+		{
+			ColorBuffer cb = new ColorBuffer(64, 64);
+			cb.drawString(2, 20, "quality");
+			string low = ScriptHost.TempFile(".jpeg");
+			string high = ScriptHost.TempFile(".jpeg");
+			Assert.Equal(0, cb.savePic(low, 10));
+			Assert.Equal(0, cb.savePic(high, 95));
+			Assert.True(new FileInfo(low).Length < new FileInfo(high).Length);
+		}
+
+		[Fact]
+		public void ChannelArithmeticClampsToTheByteRange()
+		{
+			ScriptHost host = new ScriptHost();
+			string file = ScriptHost.TempFile(".png");
+			string file2 = ScriptHost.TempFile(".png");
+			host.RunAll(
+				"a : Bitmap", "b : Bitmap",
+				"a := Bitmap(4, 4)", "a.fillColor(Color(50, 150, 250))",
+				"b := Bitmap(2, 2)", "b.fillColor(Color(100, 100, 100))",
+				"a := a + 10",
+				"a := a - b",
+				"a.save(\"" + file + "\", 0)",
+				"a := 200 - a",
+				"a.save(\"" + file2 + "\", 0)");
+			assertRgb(255, 160, 60, pixel(file, 3, 3));
+			assertRgb(155, 60, 0, pixel(file, 0, 0));
+			assertRgb(0, 40, 140, pixel(file2, 3, 3));
+			assertRgb(45, 140, 200, pixel(file2, 0, 0));
+		}
+
+		[Fact]
+		public void LoadReadsTheExifOfAJpeg()
+		{
+			ScriptHost host = new ScriptHost();
+			string jpeg = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data", "exif.jpg");
+			host.RunAll("p : Bitmap", "p.load(\"" + jpeg + "\")");
+			Assert.Equal(new[] { "2012-11-04 09:30:15", "TESTCAM", "200", "1/250", "2012/11/04 09:30:15", "16" }, host.RunAll(
+				"print(p.exifYear() + \"-\" + p.exifMonth() + \"-\" + p.exifDay() + \" \" + p.exifHour() + \":\" + p.exifMinute() + \":\" + p.exifSecond())",
+				"print(p.exifModel())",
+				"print(p.exifISO())",
+				"print(p.exifExposureTime())",
+				"print(p.exifDateTime())",
+				"print(p.width())"));
+		}
+
+		[Fact]
+		public void ClipboardWithoutAnImageKeepsTheBuffer()
+		{
+			ScriptHost host = new ScriptHost();
+			Assert.Equal(new[] { "10" }, host.RunAll(
+				"img : Bitmap", "img := Bitmap(10, 10)", "img.setClipboard()", "img.getClipboardBitmap()", "print(img.width())"));
+		}
+
+		[Fact]
+		public void UntypedVariableTakesAMonoBitmap()
+		{
+			ScriptHost host = new ScriptHost();
+			Assert.Equal(new[] { "{MonochroColorBuffer}" }, host.RunAll("m : Unknown", "m.new(4, 3)", "print(m)"));
+		}
+	}
+}
