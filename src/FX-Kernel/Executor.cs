@@ -1890,9 +1890,9 @@ namespace FXKernel
                 L2 = stack.getArgDouble(2, dram);
                 Step1 = stack.getArgDouble(3, dram);
                 Step2 = stack.getArgDouble(4, dram);
-                stack.dropToAnchor();
                 Color c1 = stack.getArgColor(5, dram);
                 Color c2 = stack.getArgColor(6, dram);
+                stack.dropToAnchor();
                 dram[iv].GetBitmap().DrawSphareMesh(L1,L2,Step1,Step2,c1,c2);
                 return true;
             }

@@ -594,12 +594,12 @@ namespace FXKernel
 		{
 			if (meridian)
 			{
-				float x = (float)((v - mapL1) / (mapL2 - mapL1) * bmp.Width - 0.5);
+				int x = Math.Min(bmp.Width - 1, (int)((v - mapL1) / (mapL2 - mapL1) * bmp.Width));
 				g.DrawLine(pen, x, 0, x, bmp.Height - 1);
 			}
 			else
 			{
-				float y = (float)((mapB2 - v) / (mapB2 - mapB1) * bmp.Height - 0.5);
+				int y = Math.Min(bmp.Height - 1, (int)((mapB2 - v) / (mapB2 - mapB1) * bmp.Height));
 				g.DrawLine(pen, 0, y, bmp.Width - 1, y);
 			}
 		}
