@@ -239,7 +239,7 @@ namespace FXKernel
 				return(-1);
 			}
 			else {
-				for (int i=0; i<myAreaSize; i++) {
+				for (int i=myAreaSize-1; i>=0; i--) { // 再コンパイルでは最後の定義が有効
 					if (myWordTable[i]==null) continue;
 					if (myWordTable[i].VariableName==fname) {
 						if (myWordTable[i].VarType==DataType.kUSERFUNCTION) {
