@@ -2145,7 +2145,7 @@ namespace FXKernel
 
         private bool cmdExecCall()
         {
-            stack.returnValue(dram);
+            stack.returnValue();
             return true;
         }
 

@@ -109,7 +109,7 @@ namespace FXKernel {
         }
       }
 			// 戻り値伝搬: 関数の値(最上位)を、ゴミ回収用と呼び出し側のアンカーまで落とした後に積み直す
-			public void returnValue(FullWord dram) {
+			public void returnValue() {
 				int ty = DataType.none;
 				int iv = 0;
 				object ov = null;
@@ -117,19 +117,6 @@ namespace FXKernel {
 					ty = mainTypeStack[sp-1];
 					iv = mainIntStack[sp-1];
 					ov = mainObjectValue[sp-1];
-				}
-				if(ty==DataType.varData) {
-					ty = dram[iv].VarType;
-					switch(ty) {
-						case DataType.intData: iv = dram[iv].GetInteger(); break;
-						case DataType.doubleData: ov = new DataOfDouble(); ((DataOfDouble)ov).doubleValue = dram[iv].GetDouble(); break;
-						case DataType.stringData: ov = new DataOfString(); ((DataOfString)ov).stringValue = dram[iv].GetString(); break;
-						case DataType.boolData: ov = new DataOfBoolean(); ((DataOfBoolean)ov).boolValue = dram[iv].GetBoolean(); break;
-						case DataType.timeData: ov = new DataOfDateTime(); ((DataOfDateTime)ov).dateTimeValue = dram[iv].GetDateTime(); break;
-						case DataType.colorData: ov = new DataOfColor(); ((DataOfColor)ov).colorValue = dram[iv].GetColor(); break;
-						case DataType.colorBufferData: ov = new ColorBuffer(dram[iv].GetBitmap()); break;
-						default: ty = DataType.varData; break;
-					}
 				}
 				dropToAnchor();
 				dropToAnchor();
