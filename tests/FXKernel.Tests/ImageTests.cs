@@ -69,6 +69,41 @@ namespace FXKernel.Tests
 		}
 
 		[Fact]
+		public void RotatedCopyAndFontFollowTheirArguments()
+		{
+			string rotated = ScriptHost.TempFile(".png");
+			string text = ScriptHost.TempFile(".png");
+			new ScriptHost().RunAll(
+				"src : Bitmap", "mark : Bitmap", "dst : Bitmap", "t : Bitmap",
+				"src := Bitmap(100, 100)", "mark := Bitmap(6, 6)", "mark.fillColor(Color(0, 0, 255))",
+				"src.blockCopy(mark, 0, 0, 67, 47, 6, 6)",
+				"dst := Bitmap(100, 100)",
+				"dst.rotateCopyImage(src, 50, 50, 10, 100)",
+				"dst.save(\"" + rotated + "\", 0)",
+				"t := Bitmap(120, 60)",
+				"t.drawString(0, 0, \"Sun\")",
+				"t.drawStringFont(\"DejaVu Sans\", 30)",
+				"t.drawString(60, 0, \"Sun\")",
+				"t.save(\"" + text + "\", 0)");
+			// the mark 20 pixels right of (50, 50), turned by 100 - 10 degrees, stands 20 pixels below it
+			assertRgb(255, 0, 0, pixel(rotated, 50, 70));
+			assertRgb(0, 0, 0, pixel(rotated, 70, 50));
+			int small = 0, large = 0;
+			using (Bitmap b = new Bitmap(text))
+			{
+				for (int x = 0; x < 60; x++)
+				{
+					for (int y = 0; y < 60; y++)
+					{
+						if (b.GetPixel(x, y).R > 128) small++;
+						if (b.GetPixel(x + 60, y).R > 128) large++;
+					}
+				}
+			}
+			Assert.True(small > 0 && large > 2 * small);
+		}
+
+		[Fact]
 		public void SavingNeedsANameAndAKnownExtension()
 		{
 			ScriptHost host = new ScriptHost();
