@@ -13,7 +13,6 @@ namespace FXKernel
 		private SourceStacker[] sources;
 		private int count;
 		private FullWord dram;
-		private Kernel k;
 		private List<string> keys = new List<string>();
 		public ListBox entryList;
 		public TextBox contentBox;
@@ -23,7 +22,6 @@ namespace FXKernel
 			this.sources = sources;
 			this.count = count;
 			this.dram = dram;
-			this.k = k;
 			Text = "八咫烏 Object Browser";
 			ClientSize = new Size(640, 480);
 			entryList = new ListBox();
@@ -66,21 +64,14 @@ namespace FXKernel
 					for (int ix = 0; ix < count; ix++)
 					{
 						if (sources[ix] == null) continue;
-						text += "[" + ix.ToString() + "] " + sources[ix].SourceFileName + "\n";
-						sources[ix].Open();
-						while (!sources[ix].EOF)
-						{
-							string line = sources[ix].ReadLine();
-							if (line != null) text += line + "\n";
-						}
-						sources[ix].Close();
+						text += "[" + ix.ToString() + "] " + sources[ix].SourceFileName + Environment.NewLine + SourceEditor.linesOf(sources[ix]);
 					}
 					break;
 				case "Symbols":
-					text = dram.DefinedSymbols();
+					text = dram.DefinedSymbols().Replace("\n", Environment.NewLine);
 					break;
 			}
-			contentBox.Text = text.Replace("\n", Environment.NewLine);
+			contentBox.Text = text;
 		}
 	}
 }

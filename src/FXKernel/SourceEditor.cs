@@ -18,7 +18,6 @@ namespace FXKernel
 		public RunFunc CallRunFunc;
 
 		private SourceStacker[] sources;
-		private FullWord dram;
 		private int area;
 		public TextBox editBox;
 		public Button saveButton;
@@ -28,7 +27,6 @@ namespace FXKernel
 		public SourceEditor(SourceStacker[] sources, int count, FullWord dram)
 		{
 			this.sources = sources;
-			this.dram = dram;
 			ClientSize = new Size(640, 480);
 			saveButton = newButton("Save", 8);
 			saveButton.Click += new EventHandler(saveButton_Click);
@@ -57,19 +55,24 @@ namespace FXKernel
 		public void showText(int ix)
 		{
 			area = ix;
+			editBox.Text = "";
+			if (sources[ix] == null) return;
+			Text = "八咫烏 Editor - " + sources[ix].SourceFileName;
+			editBox.Text = linesOf(sources[ix]);
+		}
+
+		// ソース領域の行を改行でつないだもの
+		internal static string linesOf(SourceStacker src)
+		{
 			string text = "";
-			if (sources[ix] != null)
+			src.Open();
+			while (!src.EOF)
 			{
-				Text = "八咫烏 Editor - " + sources[ix].SourceFileName;
-				sources[ix].Open();
-				while (!sources[ix].EOF)
-				{
-					string line = sources[ix].ReadLine();
-					if (line != null) text += line + Environment.NewLine;
-				}
-				sources[ix].Close();
+				string line = src.ReadLine();
+				if (line != null) text += line + Environment.NewLine;
 			}
-			editBox.Text = text;
+			src.Close();
+			return text;
 		}
 
 		private void saveButton_Click(object sender, EventArgs e)
