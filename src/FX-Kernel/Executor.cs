@@ -4046,6 +4046,7 @@ namespace FXKernel
                 return;
             }
             ManagementStatus = 2;
+            errorMessage = "";
             extIF.CallCPUStartEventFunc(MyUnitNumber);
             pc = stack.ProgramCounter;
             while (cont)

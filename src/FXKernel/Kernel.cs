@@ -103,6 +103,7 @@ namespace FXKernel
 
 		public void Execute(int area, int adr, bool atomic)
 		{
+			ErrorMessage = "";
 			int cpu = -1;
 			for (int ix=0;ix<MaxPU;ix++)
 			{
@@ -227,6 +228,7 @@ namespace FXKernel
 		public void ExecuteA(int area, int adr)
 		{
 			int termCode=0;
+			ErrorMessage = "";
 
 			int ix;
 			for (ix=0;ix<Kernel.MaxPU;ix++)

@@ -65,6 +65,24 @@ namespace FXKernel.Tests
 		}
 
 		[Fact]
+		public void ARunErrorIsReportedForThatRunOnly()
+		{
+			ScriptHost host = new ScriptHost();
+			host.k.LoadSource(ScriptHost.WriteScript("run() : void =\n  print(\"ok\")\nend\n"), 1);
+			host.k.DoCompile(1);
+			host.Run("x = 5");
+			Assert.Contains("代入先は値が固定されています", host.Run("x := 3"));
+			// call shows a MessageBox for an error: on its own thread, an old error coming back fails the test
+			int result = -2;
+			Thread calling = new Thread(() => result = host.k.call("run", true));
+			calling.IsBackground = true;
+			calling.Start();
+			Assert.True(calling.Join(10000), "call reported an old error");
+			Assert.Equal(0, result);
+			Assert.Equal(new[] { "ok" }, host.output);
+		}
+
+		[Fact]
 		public void CallOnItsOwnThreadRunsTheEntry()
 		{
 			ScriptHost host = new ScriptHost();
