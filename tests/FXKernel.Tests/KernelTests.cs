@@ -53,7 +53,7 @@ namespace FXKernel.Tests
 			Assert.Equal(1, host.k.LoadSource("/no/such/script.txt", 1));
 			Assert.Equal("ファイルがありません。-/no/such/script.txt", host.k.ErrorMessage);
 			host.k.DownloadSite = "http://127.0.0.1:1/";
-			Assert.Equal(1, host.k.Download("a.txt", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())));
+			Assert.Equal(1, host.k.Download("a.txt", ScriptHost.TempFile("")));
 
 			ScriptHost other = new ScriptHost();
 			other.k.LoadSource(ScriptHost.WriteScript("run() : void =\n  print(1)\nend\n"), 1);
@@ -100,7 +100,7 @@ namespace FXKernel.Tests
 		public void SetSourceThenSaveSourceWritesTheLines()
 		{
 			ScriptHost host = new ScriptHost();
-			string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			string file = ScriptHost.TempFile("");
 			host.k.setSource(3, "n : Integer\nprint(1)\r\n\r\nprint(2)\rlast");
 			host.k.SaveSource(file, 3);
 			Assert.Equal(new[] { "n : Integer", "print(1)", "", "print(2)", "last" }, File.ReadAllLines(file));
@@ -150,7 +150,7 @@ namespace FXKernel.Tests
 				Assert.Equal(new[] { "over http" }, host.output);
 
 				host.k.DownloadSite = site;
-				string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+				string file = ScriptHost.TempFile("");
 				Assert.Equal(0, host.k.Download("other.txt", file));
 				Assert.Equal("missing", File.ReadAllText(file));
 			}

@@ -41,7 +41,7 @@ namespace FXKernel.Tests
 
 		public static string WriteScript(string text)
 		{
-			string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
+			string file = TempFile(".txt");
 			File.WriteAllText(file, text);
 			return file;
 		}
