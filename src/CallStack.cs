@@ -26,6 +26,14 @@ namespace FXKernel
 		public void Push ( int nowSegment,	int nowAdr,	  int nowStackIx )
 		{ 
 			sp++;
+			if (sp == myMax)
+			{
+				// For deep calls, double the stack and go on.
+				myMax *= 2;
+				System.Array.Resize(ref myCallStackSegment, myMax);
+				System.Array.Resize(ref myCallStackAddress, myMax);
+				System.Array.Resize(ref myStackIxStack, myMax);
+			}
 			myCallStackSegment[sp]  = nowSegment;
 			myCallStackAddress[sp]  = nowAdr;
 			myStackIxStack[sp]		= nowStackIx;

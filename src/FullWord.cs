@@ -389,6 +389,7 @@ namespace FXKernel
 			}
 			else {
 				myWordTable[baseIx+offset]=new SSymbol("", dType, componentName); // 名前なし、スタック領域のオフセットに配置
+				if (myMaxUse<=baseIx+offset) myMaxUse=baseIx+offset+1; // 本体の局所変数も次の呼び出しの領域と重ねない
 				return(0);
 			}
 		}

@@ -133,9 +133,11 @@ namespace FXKernel
 					return(DataType.ResultOK);
 				}
 				else if (myVarType==DataType.kDOUBLEVAL) {
+					FixedConst=false; // 転送先で固定する
 					return(VarSet((double)n,vLocked));
 				}
 				else if (myVarType==DataType.kSTRING) {
+					FixedConst=false; // 転送先で固定する
 					return(VarSet(n.ToString(),vLocked));
 				}
 				else if (myVarType==DataType.kSYSTEMFUNCTION) {
@@ -156,9 +158,11 @@ namespace FXKernel
 					return(DataType.ResultOK);
 				}
 				else if (myVarType==DataType.kSTRING) {
+					FixedConst=false; // 転送先で固定する
 					return(VarSet(dn.ToString(),vLocked));
 				}
 				else if (myVarType==DataType.kINTVAL) {  // 整数と倍精度の混在セットは整数に丸めて
+					FixedConst=false; // 転送先で固定する
 					return(VarSet(Convert.ToInt32(dn),vLocked));
 				}
 				else {

@@ -1130,9 +1130,9 @@ namespace FXKernel
                 setErrorMessage(fnc, "(arg#1)オブジェクトがbitmap型ではありません。");
                 return false;
             }
-            stack.dropToAnchor();
             int x0 = stack.getArgInteger(2, dram);
             int y0 = stack.getArgInteger(3, dram);
+            stack.dropToAnchor();
             if (dram[vg].VarType == DataType.Bitmap)
             {
                 if (dram[ig].VarType == DataType.Bitmap)
@@ -1283,7 +1283,7 @@ namespace FXKernel
                     switch (rt)
                     {
                     case 0:
-                        return true;
+                        break;
                     case 1:
                         setErrorMessage(fnc, "保存ファイル名が指定されていません。");
                         return false;
@@ -2850,7 +2850,7 @@ namespace FXKernel
                     case DataType.Color:
                         c = stack.getArgColor(ig, dram);
                         dram[iv].VarSet(c, true);
-                        return true;
+                        break;
                     case DataType.Integer:
                         r = stack.getArgInteger(ig, dram);
                         g = stack.getArgInteger(2, dram);
@@ -2969,7 +2969,7 @@ namespace FXKernel
                     case DataType.Color:
                         c = stack.getArgColor(ig, dram);
                         dram[iv].VarSet(c, false);
-                        return true;
+                        break;
                     case DataType.Integer:
                         r = stack.getArgInteger(ig, dram);
                         g = stack.getArgInteger(2, dram);
@@ -3648,7 +3648,15 @@ namespace FXKernel
                 break;
             case DataType.String:
                 s=stack.getArgString(0,dram);
-                Str1 = Convert.ToInt32(s);
+                try
+                {
+                    Str1 = Convert.ToInt32(s);
+                }
+                catch(Exception)
+                {
+                    setErrorMessage(Str, "整数に変換できません。");
+                    return false;
+                }
                 break;
             case DataType.Double:
                 Str1=(int)stack.getArgDouble(0,dram);
@@ -3662,7 +3670,15 @@ namespace FXKernel
                     Str1=dram[iv].GetInteger();
                     break;
                 case DataType.String:
-                    Str1 = Convert.ToInt32(dram[iv].GetString());
+                    try
+                    {
+                        Str1 = Convert.ToInt32(dram[iv].GetString());
+                    }
+                    catch(Exception)
+                    {
+                        setErrorMessage(Str, "整数に変換できません。");
+                        return false;
+                    }
                     break;
                 case DataType.Double:
                     Str1 = (int)dram[iv].GetDouble();
@@ -3714,7 +3730,14 @@ namespace FXKernel
                     d=dram[iv].GetInteger();
                     break;
                 case DataType.String:
-                    d = Convert.ToDouble(dram[iv].GetString());
+                    try
+                    {
+                        d = Convert.ToDouble(dram[iv].GetString());
+                    }
+                    catch(Exception)
+                    {
+                        d = 0.0d;
+                    }
                     break;
                 case DataType.Double:
                     d = dram[iv].GetDouble();

@@ -25,6 +25,8 @@ namespace FXKernel
 			OperationError = false;
 			StackOverflow = false;
 			StackUnderflow = false;
+			argumentIxMax = 30;
+			argumentIx = new int[argumentIxMax];
 		}
 
 		public void pushAnchor()
@@ -69,6 +71,7 @@ namespace FXKernel
 				argumentIx[ix] = -1;
 			}
 
+			argumentIx[0] = 0;
 			argumentLength = 1;
 
 			if (sp > 0)

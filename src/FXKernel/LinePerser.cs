@@ -101,10 +101,15 @@ namespace FXKernel
 			{
 				for (int ix=readCounter;ix<=writeCounter;ix++,readCounter++)
 				{
-					if (wordlist[readCounter++] == "*)")
+					if (wordlist[readCounter] == "*)")
 					{
 						commentMode = false;
-						return wordlist[readCounter];
+						readCounter ++;
+						if (readCounter >= writeCounter)
+						{
+							return "[EOL]";
+						}
+						return wordlist[readCounter++];
 					}
 				}
 				

@@ -50,6 +50,8 @@ namespace FXKernel.Tests
 		{
 			ScriptHost host = new ScriptHost();
 			Assert.Equal("compile error:変数 'undefinedName' は宣言されていません。", host.Run("print(undefinedName)"));
+			Assert.Equal("compile error:変数 'zz' は宣言されていません。", host.Run("x = zz + 1"));
+			Assert.Equal("compile error:変数 'zz' は宣言されていません。", host.Run("g(a:Integer) : Integer = a + zz"));
 			Assert.Empty(host.output);
 		}
 
@@ -74,6 +76,46 @@ namespace FXKernel.Tests
 		}
 
 		[Fact]
+		public void ComparisonNeedsComparableValues()
+		{
+			ScriptHost host = new ScriptHost();
+			Assert.Equal("True", host.Run("print(5 == \"5\")"));
+			host.RunAll("d : DateTime", "b : Boolean");
+			Assert.Contains("LT:比較できません。", host.Run("print(d < 3)"));
+			Assert.Contains("EQ:比較できません。", host.Run("print(b == 3)"));
+		}
+
+		[Fact]
+		public void TextIsConvertedToNumbers()
+		{
+			ScriptHost host = new ScriptHost();
+			host.RunAll("s : String", "s := \"42\"");
+			Assert.Equal("43", host.Run("print(s.toInteger() + 1)"));
+			host.Run("s := \"abc\"");
+			Assert.Contains("toInteger:整数に変換できません。", host.Run("print(s.toInteger())"));
+			Assert.Contains("toInteger:整数に変換できません。", host.Run("print(\"xyz\".toInteger())"));
+			Assert.Equal("0", host.Run("print(s.toDouble())"));
+		}
+
+		[Fact]
+		public void ColorAssignmentsLeaveNothingOnTheStack()
+		{
+			ScriptHost host = new ScriptHost();
+			Assert.True(host.CompileAndCall(
+				"n : Integer\n" +
+				"paint() : void =\n" +
+				"  k : Color\n" +
+				"  k = Color(1, 2, 3)\n" +
+				"end\n" +
+				"run() : void =\n" +
+				"  while n < 150 do paint(); n := n + 1 end\n" +
+				"  print(n)\n" +
+				"end\n", "run"));
+			Assert.Equal(new[] { "60" }, host.RunAll("c : Color", "n := 0", "while n < 60 do c := Color(1, 2, 3); n := n + 1 end", "print(n)"));
+			Assert.Equal(new[] { "150", "60" }, host.output);
+		}
+
+		[Fact]
 		public void NoExecCompilesOnlyAndListsTheCode()
 		{
 			ScriptHost host = new ScriptHost();
@@ -95,6 +137,8 @@ namespace FXKernel.Tests
 				"sum : Integer\n" +
 				"add(a:Integer, b:Integer) : Integer = a + b\n" +
 				"sub(a:Integer, b:Integer) : Integer = a - b\n" +
+				"(* the entry,\n" +
+				"   called by host *)\n" +
 				"run() : void =\n" +
 				"  n := 1\n" +
 				"  while n <= 10 do\n" +
@@ -111,6 +155,87 @@ namespace FXKernel.Tests
 			host.k.DoCompile(1);
 			Assert.Equal(0, host.k.call("run", true));
 			Assert.Equal(new[] { "55", "big", "5", "7" }, host.output);
+		}
+
+		[Fact]
+		public void DeclarationsAfterAndInsideAFunctionBody()
+		{
+			ScriptHost host = new ScriptHost();
+			Assert.True(host.CompileAndCall(
+				"add(a:Integer, b:Integer) : Integer = a + b\n" +
+				"total : Integer\n" +
+				"run() : void =\n" +
+				"  x = 5\n" +
+				"  total := add(x, 2)\n" +
+				"  print(total)\n" +
+				"end\n", "run"));
+			Assert.Equal(new[] { "7" }, host.output);
+		}
+
+		[Fact]
+		public void EndClosesTheFunctionThenTheComponent()
+		{
+			ScriptHost host = new ScriptHost();
+			Assert.True(host.CompileAndCall("component Sun\nrun() : void =\n  print(1)\nend\nend\n", "run"));
+			host.k.disAssembleAll(1);
+			Assert.Equal(2, host.k.asm.Split(new[] { "Returnシーケンス" }, System.StringSplitOptions.None).Length);
+			Assert.Equal(new[] { "1" }, host.output);
+		}
+
+		[Fact]
+		public void CommentRunsOverLinesUntilItCloses()
+		{
+			LinePerser lp = new LinePerser();
+			lp.SetLine("(* a");
+			Assert.Equal("[EOL]", lp.GetWord());
+			lp.SetLine("b *) x y");
+			Assert.Equal(new[] { "x", "y", "[EOL]" }, new[] { lp.GetWord(), lp.GetWord(), lp.GetWord() });
+			lp.SetLine("(* c");
+			Assert.Equal("[EOL]", lp.GetWord());
+			lp.SetLine("d e *)");
+			Assert.Equal("[EOL]", lp.GetWord());
+			lp.SetLine("z");
+			Assert.Equal("z", lp.GetWord());
+		}
+
+		[Fact]
+		public void LockedValueIsConvertedToTheVariablesType()
+		{
+			SSymbol d = new SSymbol("d", DataType.kDOUBLEVAL, "");
+			Assert.Equal(DataType.ResultOK, d.VarSet(5, true));
+			Assert.Equal(5.0, d.GetDouble());
+			Assert.Equal(DataType.ResultFixedConstAssigned, d.VarSet(6, true));
+			SSymbol i = new SSymbol("i", DataType.kINTVAL, "");
+			Assert.Equal(DataType.ResultOK, i.VarSet(2.6, true));
+			Assert.Equal(3, i.GetInteger());
+		}
+
+		[Fact]
+		public void StacksGrowOrReportAFullStack()
+		{
+			CallStack calls = new CallStack();
+			for (int ix = 0; ix < 150; ix++) calls.Push(-1, ix, ix);
+			for (int ix = 149; ix >= 0; ix--) Assert.Equal(ix, calls.PopAdr());
+			Assert.Equal(-1, calls.PopAdr());
+			DataStackRam anchors = new DataStackRam();
+			for (int ix = 0; ix < 127; ix++) anchors.pushAnchor();
+			Assert.False(anchors.OperationError);
+			anchors.pushAnchor();
+			Assert.True(anchors.OperationError);
+			DataStackRam values = new DataStackRam();
+			for (int ix = 0; ix < 127; ix++) values.pushAnchor();
+			values.pushInteger(1);
+			Assert.True(values.OperationError);
+		}
+
+		[Fact]
+		public void ArgumentsAreFoundAboveTheAnchor()
+		{
+			DataStackRam2 stack = new DataStackRam2();
+			stack.pushAnchor();
+			stack.pushSystemObject();
+			Assert.Equal(DataType.anchor, stack.getTargetObjectType("System"));
+			Assert.Equal(DataType.systemObj, stack.getArgType(1));
 		}
 
 		[Fact]

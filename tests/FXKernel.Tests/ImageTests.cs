@@ -110,6 +110,9 @@ namespace FXKernel.Tests
 			host.RunAll("img : Bitmap", "img := Bitmap(8, 8)");
 			Assert.Contains("保存ファイル名が指定されていません。", host.Run("img.save(\"\", 0)"));
 			Assert.Contains("保存ファイル名の拡張子が正しくありません。", host.Run("img.save(\"x.abc\", 0)"));
+			// a saved image leaves nothing on the stack: forty saves in one run
+			string file = ScriptHost.TempFile(".png");
+			Assert.Equal(new[] { "40" }, host.RunAll("n : Integer", "while n < 40 do img.save(\"" + file + "\", 0); n := n + 1 end", "print(n)"));
 		}
 
 		[Fact]

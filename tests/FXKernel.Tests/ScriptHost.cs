@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using FXKernel;
 
 namespace FXKernel.Tests
@@ -32,6 +34,31 @@ namespace FXKernel.Tests
 				if (!string.IsNullOrEmpty(result)) results.Add(result);
 			}
 			return results;
+		}
+
+		// Loads, compiles and calls a script on its own thread, as the Kernel shows a compile or run
+		// error in a MessageBox: false when it does not end within 10 s
+		public bool CompileAndCall(string script, string entry)
+		{
+			Exception error = null;
+			Thread calling = new Thread(() =>
+			{
+				try
+				{
+					k.LoadSource(WriteScript(script), 1);
+					k.DoCompile(1);
+					k.call(entry, true);
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+			});
+			calling.IsBackground = true;
+			calling.Start();
+			bool ended = calling.Join(10000);
+			if (error != null) throw new Exception("the script failed", error);
+			return ended;
 		}
 
 		public static string TempFile(string extension)

@@ -116,7 +116,7 @@ namespace FXKernel.Tests
 			string file = ScriptHost.TempFile(".png");
 			List<string> sharp = host.RunAll(
 				"hist : Bitmap", "hist := Bitmap(300, 120)",
-				"hist.createHistgram(sun, 10, 110)", "hist.save(\"" + file + "\", 0)",
+				"hist.createHistgram(sun, 10, 110)", "hist.createHistgram(sun, 10.0, 110)", "hist.save(\"" + file + "\", 0)",
 				"graph : Bitmap", "graph := Bitmap(100, 100)",
 				"graph.createSeeingGraph(sun, 100, 100, 60)",
 				"print(graph.seeingLevel())", "print(graph.equalityLevel())");

@@ -92,7 +92,10 @@ namespace FXKernel {
 				mainObjectValue[sp] = null;
 				sp++;
 				if(sp>mySPUseMax) mySPUseMax = sp;
-				if (sp > spMax) StackOverflow = true;
+				if (sp >= spMax) {
+					OperationError = true;
+					StackOverflow = true;
+				}
 			}
 
       public void dropToAnchor(){
@@ -280,7 +283,7 @@ namespace FXKernel {
 					mainTypeStack[sp] = DataType.systemObj;
 					sp += 1;
 					if(sp>mySPUseMax) mySPUseMax = sp;
-					if(sp>spMax) {
+					if(sp>=spMax) {
 						OperationError = true;
 						StackOverflow = true;
 					}
@@ -312,7 +315,7 @@ namespace FXKernel {
 					mainObjectValue[sp] = null;
 					sp += 1;
 					if(sp>mySPUseMax) mySPUseMax = sp;
-					if(sp>spMax) {
+					if(sp>=spMax) {
 						OperationError = true;
 						StackOverflow = true;
 					}
@@ -399,7 +402,7 @@ namespace FXKernel {
 				mainObjectValue[sp] = new DataOfString();
 				((DataOfString) mainObjectValue[sp]).stringValue = data;
 				sp += 1;
-				if(sp>spMax) {
+				if(sp>=spMax) {
 					OperationError = true;
 					StackOverflow = true;
 				}
@@ -461,7 +464,7 @@ namespace FXKernel {
 				((DataOfDouble) mainObjectValue[sp]).doubleValue = data;
 				sp += 1;
 				if(sp>mySPUseMax) mySPUseMax = sp;
-				if(sp>spMax) {
+				if(sp>=spMax) {
 					OperationError = true;
 					StackOverflow = true;
 				}
@@ -520,7 +523,7 @@ namespace FXKernel {
 					((DataOfBoolean) mainObjectValue[sp]).boolValue = data;
 					sp += 1;
 					if(sp>mySPUseMax) mySPUseMax = sp;
-					if(sp>spMax) {
+					if(sp>=spMax) {
 						OperationError = true;
 						StackOverflow = true;
 					}
@@ -575,7 +578,7 @@ namespace FXKernel {
 				((DataOfForm) mainObjectValue[sp]).formName = formname;
 				sp += 1;
 				if(sp>mySPUseMax) mySPUseMax = sp;
-				if(sp>spMax) {
+				if(sp>=spMax) {
 					OperationError = true;
 					StackOverflow = true;
 				}
@@ -587,7 +590,7 @@ namespace FXKernel {
 				((DataOfControl) mainObjectValue[sp]).controlName = formname+"!"+controlname;
 				sp += 1;
 				if(sp>mySPUseMax) mySPUseMax = sp;
-				if(sp>spMax) {
+				if(sp>=spMax) {
 					OperationError = true;
 					StackOverflow = true;
 				}
@@ -662,7 +665,7 @@ namespace FXKernel {
 					mainTypeStack[sp] = DataType.targetObj;
 					sp += 1;
 					if(sp>mySPUseMax) mySPUseMax = sp;
-					if(sp>spMax) {
+					if(sp>=spMax) {
 						OperationError = true;
 						StackOverflow = true;
 					}
@@ -676,7 +679,7 @@ namespace FXKernel {
 				((DataOfDateTime) mainObjectValue[sp]).dateTimeValue = data;
 				sp += 1;
 				if(sp>mySPUseMax) mySPUseMax = sp;
-				if(sp>spMax) {
+				if(sp>=spMax) {
 					OperationError = true;
 					StackOverflow = true;
 				}
@@ -714,7 +717,7 @@ namespace FXKernel {
 				((DataOfColor) mainObjectValue[sp]).colorValue = cc;
 				sp += 1;
 				if(sp>mySPUseMax) mySPUseMax = sp;
-				if(sp>spMax) {
+				if(sp>=spMax) {
 					OperationError = true;
 					StackOverflow = true;
 				}
@@ -751,7 +754,7 @@ namespace FXKernel {
 				mainObjectValue[sp] = cb;
 				sp += 1;
 				if(sp>mySPUseMax) mySPUseMax = sp;
-				if(sp>spMax) {
+				if(sp>=spMax) {
 					OperationError = true;
 					StackOverflow = true;
 				}
@@ -793,7 +796,7 @@ namespace FXKernel {
 					mainObjectValue[sp] = null;
 					sp += 1;
 					if(sp>mySPUseMax) mySPUseMax = sp;
-					if(sp>spMax) {
+					if(sp>=spMax) {
 						OperationError = true;
 						StackOverflow = true;
 					}
@@ -826,7 +829,7 @@ namespace FXKernel {
 					((DataOfRange) mainObjectValue[sp]).seqMode = 0;
 					sp += 1;
 					if(sp>mySPUseMax) mySPUseMax = sp;
-					if(sp>spMax) {
+					if(sp>=spMax) {
 						OperationError = true;
 						StackOverflow = true;
 					}
@@ -1638,7 +1641,7 @@ namespace FXKernel {
 								}
 								break;
 							case DataType.stringData:
-								intComp = compareStringValue1.CompareTo(compareStringValue2);
+								intComp = compareIntValue1.ToString().CompareTo(compareStringValue2);
 								switch(compMode) {
 									case compareGT:
 										ans = intComp > 0;
@@ -1867,11 +1870,11 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("GT");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(getArgType(1),dram);
+				norm &= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(1);
 				dropToAnchor();
-				norm |= compareNormaly;
+				norm &= compareNormaly;
 				if(ans) pushBoolean(true); else pushBoolean(false);
 				return norm;
 			}
@@ -1884,11 +1887,11 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("LT");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(getArgType(1),dram);
+				norm &= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(2);
 				dropToAnchor();
-				norm |= compareNormaly;
+				norm &= compareNormaly;
 				if(ans) pushBoolean(true); else pushBoolean(false);
 				return norm;
 			}
@@ -1900,11 +1903,11 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("GE");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(getArgType(1),dram);
+				norm &= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(3);
 				dropToAnchor();
-				norm |= compareNormaly;
+				norm &= compareNormaly;
 				if(ans) pushBoolean(true); else pushBoolean(false);
 				return norm;
 			}
@@ -1917,11 +1920,11 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("LE");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(getArgType(1),dram);
+				norm &= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(4);
 				dropToAnchor();
-				norm |= compareNormaly;
+				norm &= compareNormaly;
 				if(ans) pushBoolean(true); else pushBoolean(false);
 				return norm;
 			}
@@ -1934,11 +1937,11 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("EQ");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(getArgType(1),dram);
+				norm &= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(5);
 				dropToAnchor();
-				norm |= compareNormaly;
+				norm &= compareNormaly;
 				if(ans) pushBoolean(true); else pushBoolean(false);
 				return norm;
 			}
@@ -1951,11 +1954,11 @@ namespace FXKernel {
 				compareValueClear();
 				kindTypeArg0 = getFirstArgType("NE");
 				norm = compareValueGet1st(kindTypeArg0,dram);
-				norm |= compareValueGet2nd(getArgType(1),dram);
+				norm &= compareValueGet2nd(getArgType(1),dram);
 				if(!norm) return norm;
 				ans = compareCompare(6);
 				dropToAnchor();
-				norm |= compareNormaly;
+				norm &= compareNormaly;
 				if(ans) pushBoolean(true); else pushBoolean(false);
 				return norm;
 			}

@@ -105,6 +105,11 @@ namespace FXKernel {
 						errorMessage = "変数領域確保ができませんでした。";
 						return 2;
 					}
+					// 宣言済みの名前なら、その変数に代入する
+					if(dram.SerchVarName(varName)==-1 && dram.AssignVariable(usedAdd,varName,dataTypeName)<0) {
+						errorMessage = varName+":"+dataTypeName+" 変数はこれ以上割り当てできません。";
+						return 3;
+					}
 					ram.programAdd(71);
 					if(baseadr < usedAdd) {
 						ram.programAdd(usedAdd - baseadr);
@@ -126,6 +131,7 @@ namespace FXKernel {
 				InsertComment(ram,"*** 一般式");
 				
 				aw = Expr(lp,ram,dram);
+				if(aw != 0) return aw;
 			}else {
 				
 			}
@@ -259,8 +265,9 @@ namespace FXKernel {
 				// 一般式が記述されているので、得て返す
 				InsertComment(ram,"*** 一般式");
 				lp.Rew();
-				Expr(lp,ram,dram);
+				int ex = Expr(lp,ram,dram);
 				int rt = FuncEndReturn(lp,ram,dram);
+				if(ex != 0 || rt > 0) return 2;
 				return -2;	// fnexpr
 			}
 		}
@@ -306,6 +313,7 @@ namespace FXKernel {
 				errorMessage="メモリ・リークエラー";
 				return 2;
 			}
+			baseadr = 0;	// 以降の宣言は大域
 			ram.programAdd(73);			// 戻り値伝搬命令
 			InsertComment(ram,"*** End Return");
 			return -1;
@@ -562,6 +570,7 @@ namespace FXKernel {
 						if(fstack.Empty==false) {
 							if(fstack.NameOfTop=="def func") {
 								FuncEndReturn(lp,ram,dram);
+								fstack.Drop();
 							}else if(fstack.NameOfTop == "do") {
 							}else if(fstack.NameOfTop == "then" || fstack.NameOfTop == "else" || fstack.NameOfTop == "elif") {
 								//!: if文の終わり
