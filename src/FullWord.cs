@@ -19,201 +19,201 @@ namespace FXKernel
 			myMaxUse=0;
 			myWordTable=new SSymbol[myAreaSize];
 			this.AssignSystemFunction(0,
-				"print", 8, 1, DataType.kSTRING);
+				"print", ProgramRam.cmdPrint, 1, DataType.kSTRING);
 			this.AssignSystemFunction(0,
-				"printEx", 95, 1, DataType.kSTRING);
+				"printEx", ProgramRam.cmdPrintEx, 1, DataType.kSTRING);
 			this.AssignSystemFunction(0,
-				"input", 23, 0, DataType.kSTRING);
+				"input", ProgramRam.cmdInput, 0, DataType.kSTRING);
 			this.AssignSystemFunction(0,
-				"+ [二項]", 4, 2, 13);
+				"+ [二項]", ProgramRam.cmdAdd, 2, 13);
 			this.AssignSystemFunction(0,
-				"- [二項]", 5, 2, 13);
+				"- [二項]", ProgramRam.cmdSub, 2, 13);
 			this.AssignSystemFunction(0,
-				"- [単項]", 106, 1, 13); // 単項マイナス演算子
+				"- [単項]", ProgramRam.cmdMuinus, 1, 13); // 単項マイナス演算子
 			this.AssignSystemFunction(0,
-				"*", 6, 2, 13);
+				"*", ProgramRam.cmdMul, 2, 13);
 			this.AssignSystemFunction(0,
-				"/", 7, 2, 13);
+				"/", ProgramRam.cmdDivide, 2, 13);
 			this.AssignSystemFunction(0,
-				"=", 115, 2, 13);
+				"=", ProgramRam.cmdAssignVar, 2, 13);
 			this.AssignSystemFunction(0,
-				":=", 22, 2, 13);
+				":=", ProgramRam.cmdSetVar, 2, 13);
 			this.AssignSystemFunction(0,
-				"<", 49, 20, DataType.kBOOL);
+				"<", ProgramRam.cmdLT, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				">", 48, 20, DataType.kBOOL);
+				">", ProgramRam.cmdGT, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"＜", 49, 20, DataType.kBOOL);
+				"＜", ProgramRam.cmdLT, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"＞", 48, 20, DataType.kBOOL);
+				"＞", ProgramRam.cmdGT, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"<=", 51, 20, DataType.kBOOL);
+				"<=", ProgramRam.cmdLE, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"≦", 51, 20, DataType.kBOOL);
+				"≦", ProgramRam.cmdLE, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				">=", 50, 20, DataType.kBOOL);
+				">=", ProgramRam.cmdGE, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"≧", 50, 20, DataType.kBOOL);
+				"≧", ProgramRam.cmdGE, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"=/=", 53, 2, DataType.kBOOL);
+				"=/=", ProgramRam.cmdNE, 2, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"==", 52, 20, DataType.kBOOL);
+				"==", ProgramRam.cmdEQ, 20, DataType.kBOOL);
 			this.AssignSystemFunction(0,
-				"#", 93, 2, DataType.kGENERATOR);
+				"#", ProgramRam.cmdRangeSharp, 2, DataType.kGENERATOR);
 			this.AssignSystemFunction(0,
-				"←", 94, 2, 13); // 旧形式の代入演算子
-			this.AssignSystemFunction(0, "atan", 84, 1, DataType.kDOUBLEVAL);
-			this.AssignSystemFunction(0, "atan2", 114, 2, DataType.kDOUBLEVAL);
-			this.AssignSystemFunction(0, "sin", 108, 1, DataType.kDOUBLEVAL);
-			this.AssignSystemFunction(0, "cos", 109, 1, DataType.kDOUBLEVAL);
-			this.AssignSystemFunction(0, "tan", 110, 1, DataType.kDOUBLEVAL);
-			this.AssignSystemFunction(0, "sqrt", 111, 1, DataType.kDOUBLEVAL); // 平方根
+				"←", ProgramRam.cmdGeneration, 2, 13); // 旧形式の代入演算子
+			this.AssignSystemFunction(0, "atan", ProgramRam.cmdArctan, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "atan2", ProgramRam.cmdArctan2, 2, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "sin", ProgramRam.cmdSin, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "cos", ProgramRam.cmdCos, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "tan", ProgramRam.cmdTan, 1, DataType.kDOUBLEVAL);
+			this.AssignSystemFunction(0, "sqrt", ProgramRam.cmdSqrt, 1, DataType.kDOUBLEVAL); // 平方根
 
 			this.AssignSystemFunction(0,
-				"forms", 75, 1, 13);
+				"forms", ProgramRam.cmdForms, 1, 13);
 			this.AssignSystemFunction(DataType.kINTVAL, // this型 メソッドと見なされる
-				"toString", 40, 3, DataType.kSTRING);
+				"toString", ProgramRam.cmdToString, 3, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kSTRING, // this型 メソッドと見なされる
-				"toInteger", 68, 2, DataType.kINTVAL);
+				"toInteger", ProgramRam.cmdToInteger, 2, DataType.kINTVAL);
 			this.AssignSystemFunction(DataType.kSTRING, // this型 メソッドと見なされる
-				"toDouble", 41, 1, DataType.kDOUBLEVAL);
+				"toDouble", ProgramRam.cmdToDouble, 1, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kFORM, // this型 メソッドと見なされる
-				"controls", 76, 1, 13);
+				"controls", ProgramRam.cmdControls, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"new", 46, 10, 13);
+				"new", ProgramRam.cmdNew, 10, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"load", 10, 1, 13);
+				"load", ProgramRam.cmdLoadImage, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"show", 11, 2, 13);
+				"show", ProgramRam.cmdShowImage, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"resize", 13, 10, 13); // リゾリューション設定メソッド
+				"resize", ProgramRam.cmdResizeImage, 10, 13); // リゾリューション設定メソッド
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"resizeHeight", 35, 10, 13); // 高さだけ伸ばす設定メソッド
+				"resizeHeight", ProgramRam.cmdResizeHeight, 10, 13); // 高さだけ伸ばす設定メソッド
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"resizeWidth", 36, 10, 13); // 幅だけ伸ばす設定メソッド
+				"resizeWidth", ProgramRam.cmdResizeWidth, 10, 13); // 幅だけ伸ばす設定メソッド
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawString", 37, 10, 13); // ｘ,ｙ位置から文字描画
+				"drawString", ProgramRam.cmdDrawString, 10, 13); // ｘ,ｙ位置から文字描画
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawStringFont", 38, 10, 13); // ｘ,ｙ位置から書体でフォント文字描画
+				"drawStringFont", ProgramRam.cmdDrawStringFont, 10, 13); // ｘ,ｙ位置から書体でフォント文字描画
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"penColor", 105, 1, 13);
+				"penColor", ProgramRam.cmdPenColor, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifYear", 24, 2, DataType.kSTRING);
+				"exifYear", ProgramRam.cmdExifYear, 2, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifMonth", 25, 2, DataType.kSTRING);
+				"exifMonth", ProgramRam.cmdExifMonth, 2, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifDay", 26, 2, DataType.kSTRING);
+				"exifDay", ProgramRam.cmdExifDay, 2, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifHour", 27, 2, DataType.kSTRING);
+				"exifHour", ProgramRam.cmdExifHour, 2, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifMinute", 28, 2, DataType.kSTRING);
+				"exifMinute", ProgramRam.cmdExifMinute, 2, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifSecond", 29, 2, DataType.kSTRING);
+				"exifSecond", ProgramRam.cmdExifSecond, 2, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifDateTime", 30, 2, 13);
+				"exifDateTime", ProgramRam.cmdExifDateTime, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifISO", 31, 2, 13);
+				"exifISO", ProgramRam.cmdExifISOSpeedRatings, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifExposureTime", 32, 2, 13);
+				"exifExposureTime", ProgramRam.cmdExifExposureTime, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"flipImage", 121, 1, 13);
+				"flipImage", ProgramRam.cmdFlipImage, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"rotateImage", 122, 1, 13);
+				"rotateImage", ProgramRam.cmdRotateImage, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"rotateCopyImage", 123, 5, 13);
+				"rotateCopyImage", ProgramRam.cmdRotateCopyImage, 5, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"exifModel", 33, 2, 13);
+				"exifModel", ProgramRam.cmdExifModel, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"save", 39, 3, 13);
+				"save", ProgramRam.cmdSaveImage, 3, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawSphereMesh", 96, 6, 13);
+				"drawSphereMesh", ProgramRam.cmdDrawSphereMesh, 6, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawEquator", 97, 5, 13);
+				"drawEquator", ProgramRam.cmdDrawEquator, 5, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"setResolution", 98, 1, 13);
+				"setResolution", ProgramRam.cmdSetResolution, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"getResolution", 99, 0, DataType.kDOUBLEVAL);
+				"getResolution", ProgramRam.cmdGetResolution, 0, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"ECProjection", 112, 5, 13);
+				"ECProjection", ProgramRam.cmdECProjection, 5, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"ECProjectionMesh", 113, 4, 13);
+				"ECProjectionMesh", ProgramRam.cmdECProjectionMesh, 4, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"fillColor", 47, 10, 13);
+				"fillColor", ProgramRam.cmdFillColor, 10, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"centerScan", 54, 2, DataType.kBOOL);
+				"centerScan", ProgramRam.cmdCenterScan, 2, DataType.kBOOL);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"centerX", 55, 0, DataType.kINTVAL);
+				"centerX", ProgramRam.cmdCenterX, 0, DataType.kINTVAL);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"centerY", 56, 0, DataType.kINTVAL);
+				"centerY", ProgramRam.cmdCenterY, 0, DataType.kINTVAL);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"radius", 57, 0, DataType.kINTVAL);
+				"radius", ProgramRam.cmdRadius, 0, DataType.kINTVAL);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"setCenterX", 85, 1, 13);
+				"setCenterX", ProgramRam.cmdSetCenterX, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"setCenterY", 86, 1, 13);
+				"setCenterY", ProgramRam.cmdSetCenterY, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"setRadius", 87, 1, 13);
+				"setRadius", ProgramRam.cmdSetRadius, 1, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"blockCopy", 60, 10, 13);
+				"blockCopy", ProgramRam.cmdBlockCopy, 10, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"width", 61, 2, 13);
+				"width", ProgramRam.cmdWidth, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"height", 62, 2, 13);
+				"height", ProgramRam.cmdHeight, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"getClipboardBitmap", 63, 2, 13);
+				"getClipboardBitmap", ProgramRam.cmdGetClipboardBitmap, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"setClipboard", 64, 2, 13);
+				"setClipboard", ProgramRam.cmdSetClipboard, 2, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"createHistgram", 66, 5, 13);
+				"createHistgram", ProgramRam.cmdCreateHistgram, 5, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"createSeeingGraph", 67, 4, 13);
+				"createSeeingGraph", ProgramRam.cmdCreateSeeingGraph, 4, 13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"seeingLevel", 91, 0, DataType.kDOUBLEVAL);
+				"seeingLevel", ProgramRam.cmdSeeingLevel, 0, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"equalityLevel", 92, 0, DataType.kDOUBLEVAL);
+				"equalityLevel", ProgramRam.cmdEqualityLevel, 0, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawScaleLongitude", 100, 5,
+				"drawScaleLongitude", ProgramRam.cmdDrawScaleLongitude, 5,
 				13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawScaleLatitude", 101, 5,
+				"drawScaleLatitude", ProgramRam.cmdDrawScaleLatitude, 5,
 				13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawEWLine", 102, 2,
+				"drawEWLine", ProgramRam.cmdDrawEWLine, 2,
 				13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawEWSign", 103, 4,
+				"drawEWSign", ProgramRam.cmdDrawEWSign, 4,
 				13);
 			this.AssignSystemFunction(DataType.kBUFFER, // this型 メソッドと見なされる
-				"drawNSSign", 104, 4,
+				"drawNSSign", ProgramRam.cmdDrawNSSign, 4,
 				13);
 			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
-				"toMJD", 42, 2, DataType.kDOUBLEVAL);
+				"toMJD", ProgramRam.cmdToMJD, 2, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
-				"calcP", 43, 2, DataType.kDOUBLEVAL);
+				"calcP", ProgramRam.cmdCalcP, 2, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
-				"calcB0", 44, 2, DataType.kDOUBLEVAL);
+				"calcB0", ProgramRam.cmdCalcB0, 2, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kDOUBLEVAL, // this型 メソッドと見なされる
-				"calcL0", 45, 2, DataType.kDOUBLEVAL);
+				"calcL0", ProgramRam.cmdCalcL0, 2, DataType.kDOUBLEVAL);
 			this.AssignSystemFunction(DataType.kCONTROL, 
-				"setText", 77, 2, 13);
+				"setText", ProgramRam.cmdControlSetString, 2, 13);
 			this.AssignSystemFunction(DataType.kCONTROL, 
-				"getText", 78, 1, DataType.kSTRING);
+				"getText", ProgramRam.cmdControlGetString, 1, DataType.kSTRING);
 			this.AssignSystemFunction(DataType.kCONTROL, 
-				"setInteger", 80, 2, 13);
+				"setInteger", ProgramRam.cmdControlSetInteger, 2, 13);
 			this.AssignSystemFunction(DataType.kCONTROL, 
-				"getInteger", 81, 1, DataType.kINTVAL);
+				"getInteger", ProgramRam.cmdControlGetInteger, 1, DataType.kINTVAL);
 			this.AssignSystemFunction(DataType.kCONTROL, 
-				"showImage", 79, 1, 13);
+				"showImage", ProgramRam.cmdControlShowImage, 1, 13);
 			this.AssignSystemFunction(0, 
-				"getExtention", 116, 0, DataType.kSTRING);
+				"getExtention", ProgramRam.cmdGetExtention, 0, DataType.kSTRING);
 			this.AssignSystemFunction(0, 
-				"withoutExtention", 117, 0, DataType.kSTRING);
+				"withoutExtention", ProgramRam.cmdWithoutExtention, 0, DataType.kSTRING);
 			this.AssignSystemFunction(0, 
-				"getDirectoryName", 118, 0, DataType.kSTRING);
+				"getDirectoryName", ProgramRam.cmdGetDirectoryName, 0, DataType.kSTRING);
 			this.AssignSystemFunction(0, 
-				"now", 119, 0, DataType.kDATETIME);
+				"now", ProgramRam.cmdNow, 0, DataType.kDATETIME);
 			this.AssignSystemFunction(DataType.kCONTROL, // this型 メソッドと見なされる
-				"addMenu", 120, 2, 13);
+				"addMenu", ProgramRam.cmdAddMenu, 2, 13);
 		}
 
 		// 文字列名称の変数または関数を探索する。

@@ -26,7 +26,7 @@ namespace FXKernel {
 		/// デバッグ表示用にソースコードを挿入
 		///</summary>
 		private void InsertComment(ProgramRam ram, string comment) {
-			ram.programAdd(74);
+			ram.programAdd(ProgramRam.cmdIncludedSource);
 			ram.programAddString("\"" + comment + "\"");
 		}
 		/// <summary>
@@ -71,7 +71,7 @@ namespace FXKernel {
 						errorMessage = varName+":"+dataTypeName+" 変数はこれ以上割り当てできません。";
 						return 3;
 					}
-					ram.programAdd(71);
+					ram.programAdd(ProgramRam.cmdAssignValue);
 					if(baseadr < usedAdd) {
 						ram.programAdd(usedAdd - baseadr);
 					}else {
@@ -110,7 +110,7 @@ namespace FXKernel {
 						errorMessage = varName+":"+dataTypeName+" 変数はこれ以上割り当てできません。";
 						return 3;
 					}
-					ram.programAdd(71);
+					ram.programAdd(ProgramRam.cmdAssignValue);
 					if(baseadr < usedAdd) {
 						ram.programAdd(usedAdd - baseadr);
 					}else {
@@ -124,10 +124,10 @@ namespace FXKernel {
 			if(代入指定あり) {
 				// 初期値代入
 				usedAdd = dram.SerchVarName(varName);
-				ram.programAdd(2);
-				ram.programAdd(20);
+				ram.programAdd(ProgramRam.cmdAnchor);
+				ram.programAdd(ProgramRam.cmdPushVarIxRel);
 				ram.programAdd(usedAdd-baseadr);
-				ram.programAdd(3);
+				ram.programAdd(ProgramRam.cmdTargetObject);
 				InsertComment(ram,"*** 一般式");
 				
 				aw = Expr(lp,ram,dram);
@@ -157,7 +157,7 @@ namespace FXKernel {
 				errorMessage = "関数 '"+funcName+"' は定義できませんでした。戻り値型が正しくありません。";
 				return 2;
 			}
-			ram.programAdd(69);
+			ram.programAdd(ProgramRam.cmdAllocStack);
 			ram.programAdd(1);
 			// 引数を数え、変数エリアをセットアップする
 			baseadr = dram.AllocStack(1);
@@ -177,7 +177,7 @@ namespace FXKernel {
 						errorMessage = itemName+":"+typeName+" 関数'"+funcName+"'の引数定義/ 変数はこれ以上割り当てできません。";
 						return 3;
 					}
-					ram.programAdd(71);
+					ram.programAdd(ProgramRam.cmdAssignValue);
 					if(baseadr < aeg) {
 						ram.programAdd(aeg - baseadr);
 					}else {
@@ -186,7 +186,7 @@ namespace FXKernel {
 					}
 					ram.programAdd(DataType.GetTypeCode(typeName));
 					InsertComment(ram,"Argument value '"+itemName+"' allocated. Base="+baseadr.ToString()+":Ofs="+(aeg - baseadr).ToString());
-					ram.programAdd(82);
+					ram.programAdd(ProgramRam.cmdTfrArgInternal);
 					ram.programAdd(aeg - baseadr);
 					itemName = lp.GetWord();
 					if(itemName != "):") {
@@ -204,7 +204,7 @@ namespace FXKernel {
 						errorMessage = itemName+":"+typeName+" 関数'"+funcName+"'の引数定義/ 型名に誤りがあるか、変数はこれ以上割り当てできません。";
 						return 2;
 					}
-					ram.programAdd(71);
+					ram.programAdd(ProgramRam.cmdAssignValue);
 					if(baseadr < aeg) {
 						ram.programAdd(aeg - baseadr);
 					}else {
@@ -252,11 +252,11 @@ namespace FXKernel {
 			}
 			InsertComment(ram,"Function '"+funcName+"' defined at "+defineAddress.ToString());
 			InsertComment(ram,"*** 戻り値用ローカルエリアを確保");
-			ram.programAdd(71);
+			ram.programAdd(ProgramRam.cmdAssignValue);
 			ram.programAdd(0);
 			ram.programAdd(DataType.GetTypeCode(typeName));
 			InsertComment(ram,"*** ゴミ回収用Anchor");
-			ram.programAdd(2);
+			ram.programAdd(ProgramRam.cmdAnchor);
 			if(itemName == ")=" ) {
 				InsertComment(ram,"*** doブロック");
 				lp.GetWord();
@@ -305,16 +305,16 @@ namespace FXKernel {
 		}
 		private int FuncEndReturn(FormulaBuffer lp,ProgramRam ram,FullWord dram) {
 			InsertComment(ram,"*** Returnシーケンス");
-			ram.programAdd(12);
+			ram.programAdd(ProgramRam.cmdCall);
 			// 戻り値解放
-			ram.programAdd(70);
+			ram.programAdd(ProgramRam.cmdDeallocStack);
 			int def = dram.DeallocStack(baseadr);
 			if(def == -1) {
 				errorMessage="メモリ・リークエラー";
 				return 2;
 			}
 			baseadr = 0;	// 以降の宣言は大域
-			ram.programAdd(73);			// 戻り値伝搬命令
+			ram.programAdd(ProgramRam.cmdRet);			// 戻り値伝搬命令
 			InsertComment(ram,"*** End Return");
 			return -1;
 		}
@@ -347,17 +347,17 @@ namespace FXKernel {
 				}
 				if(elem[0]=='"') {
 					//!: string
-					ram.programAdd(9);
+					ram.programAdd(ProgramRam.cmdPushString);
 					ram.programAddString(elem);
 				}else if(isRealNumeric(elem)) {
-					ram.programAdd(2);
-					ram.programAdd(9);
+					ram.programAdd(ProgramRam.cmdAnchor);
+					ram.programAdd(ProgramRam.cmdPushString);
 					ram.programAddString("\""+elem+"\"");
-					ram.programAdd(3);
-					ram.programAdd(41);
+					ram.programAdd(ProgramRam.cmdTargetObject);
+					ram.programAdd(ProgramRam.cmdToDouble);
 				}else if( isIntNumeric(elem) ) {
 					//!: integer
-					ram.programAdd(1);
+					ram.programAdd(ProgramRam.cmdPushInteger);
 					ram.programAdd(System.Convert.ToInt32(elem));
 				}else {
 					//!: other word
@@ -365,7 +365,7 @@ namespace FXKernel {
 						string elex = elem.Substring(1);
 						if(elex==".") {
 							//配列変数値読み出し
-							ram.programAdd(2);
+							ram.programAdd(ProgramRam.cmdAnchor);
 						}else if(elex =="=" ) {
 							//関数定義
 							lp.Rew();
@@ -386,21 +386,21 @@ namespace FXKernel {
 									return 2;
 								}else {
 									// キャストのための型指定演算子か
-									ram.programAdd(2);
+									ram.programAdd(ProgramRam.cmdAnchor);
 								}
 							}else if(funcstatus == 0) {
-								ram.programAdd(2);
+								ram.programAdd(ProgramRam.cmdAnchor);
 							}else {
 								// メソッド
 							}
 						}
 					}else if(elem[0]=='.') {
 						//配列変数参照開始
-						ram.programAdd(3);
+						ram.programAdd(ProgramRam.cmdTargetObject);
 					}else if(elem[0]==')') {
 						// 関数イベント登録終了処理
 						if(elem==").") {
-							ram.programAdd(90);
+							ram.programAdd(ProgramRam.cmdApply);
 						}else {
 							string elex = elem.Substring(1);
 							int funcstatus = dram.findFuncOrMethod( elex );
@@ -412,7 +412,7 @@ namespace FXKernel {
 									return 2;
 								}else {
 									// キャストのための型指定演算子か
-									ram.programAdd(107);
+									ram.programAdd(ProgramRam.cmdConstructor);
 									ram.programAdd(fy);
 								}
 							}else if(funcstatus==0) {
@@ -422,7 +422,7 @@ namespace FXKernel {
 								}else {
 									funcIndex = dram.findUserFunction( elex );
 									if(funcIndex > 0) {
-										ram.programAdd(72);
+										ram.programAdd(ProgramRam.cmdLocalCall);
 										ram.programAdd(funcIndex);
 									}else {
 										errorMessage = "compile error:'"+elex+"' 関数または演算子が不正です。";
@@ -433,12 +433,12 @@ namespace FXKernel {
 								//関数ではない
 								int funcIndex = dram.findSystemFunction( elex );
 								if(funcIndex > 0) {
-									ram.programAdd(88);
+									ram.programAdd(ProgramRam.cmdPushSystemMethod);
 									ram.programAdd(funcIndex);
 								}else {
 									funcIndex = dram.findUserFunction( elex );
 									if(funcIndex > 0) {
-										ram.programAdd(89);
+										ram.programAdd(ProgramRam.cmdPushUserMethod);
 										ram.programAdd(funcIndex);
 									}else {
 										errorMessage = "compile error:'"+elex+"' メソッドが不正です。";
@@ -452,10 +452,10 @@ namespace FXKernel {
 						int index = dram.SerchVarName(elem);
 						if( index < 0) {
 							if(elem[0]=='"') {
-								ram.programAdd(9);
+								ram.programAdd(ProgramRam.cmdPushString);
 								ram.programAddString(elem);
 							}else if( isIntNumeric( elem ) ) {
-								ram.programAdd(1);
+								ram.programAdd(ProgramRam.cmdPushInteger);
 								ram.programAdd(System.Convert.ToInt32(elem));
 							}else {
 								if(DataType.GetTypeCode(elem)==-1) {
@@ -468,10 +468,10 @@ namespace FXKernel {
 							}
 						}else {
 							if(baseadr < index) {
-								ram.programAdd(20);
+								ram.programAdd(ProgramRam.cmdPushVarIxRel);
 								ram.programAdd(index-baseadr);
 							}else {
-								ram.programAdd(21);
+								ram.programAdd(ProgramRam.cmdPushVarIxAbs);
 								ram.programAdd(index);
 							}
 						}
@@ -498,7 +498,7 @@ namespace FXKernel {
 			string wrd2;
 			int decAns;
 			wrd = lp.GetWord();
-			ram.programAdd(83);
+			ram.programAdd(ProgramRam.cmdLineCounter);
 			ram.programAdd(lineCount);
 			for( ; wrd != "[EOL]" ; wrd = lp.GetWord() ) {
 				if(wrd == null)break;
@@ -531,13 +531,13 @@ namespace FXKernel {
 						break;
 					case "@if":
 						fstack.Push("if");
-						ram.programAdd(2);		// 括弧を開始
+						ram.programAdd(ProgramRam.cmdAnchor);		// 括弧を開始
 						break;
 					case "@then":
 						// 仮想アドレスを記録
 						if(fstack.NameOfTop=="if") {
-							ram.programAdd(3);
-							ram.programAdd(17);
+							ram.programAdd(ProgramRam.cmdTargetObject);
+							ram.programAdd(ProgramRam.cmdThen);
 							int adr = ram.addressAdd(-1);
 							fstack.NameOfTop = "then";
 							fstack.AddressOfTop = adr;
@@ -551,7 +551,7 @@ namespace FXKernel {
 						if(fstack.Empty==false) {
 							if(fstack.NameOfTop=="then") {
 								int adr = fstack.AddressOfTop;
-								ram.programAdd(18);
+								ram.programAdd(ProgramRam.cmdElse);
 								int adr2 = ram.addressAdd(-1);
 								fstack.AddressOfTop = adr2;
 								// 仮想アドレスを記録
@@ -582,7 +582,7 @@ namespace FXKernel {
 								//!: while文の終わり
 								int adr = fstack.AddressOfTop;
 								int adr2 = fstack.AddressOf2nd;
-								ram.programAdd(18);
+								ram.programAdd(ProgramRam.cmdElse);
 								ram.addressAdd(adr2);
 								ram.store(adr , ram.writedAddress);
 								fstack.Drop();
@@ -600,12 +600,12 @@ namespace FXKernel {
 						break;
 					case "@while":
 						fstack.Push("while",ram.writedAddress);
-						ram.programAdd(2);
+						ram.programAdd(ProgramRam.cmdAnchor);
 						break;
 					case "@do":
 						if(fstack.NameOfTop=="while") {
-							ram.programAdd(3);
-							ram.programAdd(19);
+							ram.programAdd(ProgramRam.cmdTargetObject);
+							ram.programAdd(ProgramRam.cmdWhile);
 							int adr = ram.addressAdd(-1);
 							fstack.Push("while-do",adr);
 						}else if(fstack.NameOfTop=="for") {
@@ -633,7 +633,7 @@ namespace FXKernel {
 						}
 						break;
 					case "@ENDPROGRAM":
-						ram.programAdd(0);
+						ram.programAdd(ProgramRam.cmdHalt);
 						break;
 					case "":break;
 					default:
