@@ -167,7 +167,7 @@ namespace FXKernel
 			maxSize=32768;
 			cell=new int[maxSize];
 
-			maxEntrySize=cmdExifDateTime;
+			maxEntrySize=30;
 			entryName=new string[maxEntrySize];
 			entryAddress=new int[maxEntrySize];
 			entryExternName=new string[maxEntrySize];
@@ -193,7 +193,7 @@ namespace FXKernel
 		public string compileReport()
 		{
 			return "Program area="+(writedAddress*8).ToString()+"bytes, "
-				+(writedAddress*cmdDrawScaleLongitude/maxSize).ToString()+"% used.";
+				+(writedAddress*100/maxSize).ToString()+"% used.";
 		}
 
 		private string disAssemble()
