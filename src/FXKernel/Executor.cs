@@ -384,7 +384,7 @@ namespace FXKernel
         private bool cmdExecHalt()
         {
             stack.ProgramCounter = pc;
-            terminationCode = 0;
+            terminationCode = terminateNormaly;
             return false;
         }
 
@@ -2670,7 +2670,7 @@ namespace FXKernel
                 int backedAdr = callStack.PopAdr();
                 if (backedAdr == -1)
                 {
-                    terminationCode = 0;            // 局所コール状態でのretはexec終了
+                    terminationCode = terminateNormaly;            // 局所コール状態でのretはexec終了
                     return false;
                 }
                 else
@@ -2869,7 +2869,7 @@ namespace FXKernel
                         return false;
                     }
                     break;
-                case 23:
+                case DataType.Void:
                     break;
                 case DataType.MonochroColorBuffer:
                     t0 = stack.getArgType(1);
@@ -2988,7 +2988,7 @@ namespace FXKernel
                         return false;
                     }
                     break;
-                case 23:
+                case DataType.Void:
                     break;
                 default:
                     setErrorMessage(fnc, "【未完】現在、代入可能ではありません。" + DataType.GetTypeName(argType) + "型の変数です。");
@@ -4055,7 +4055,7 @@ namespace FXKernel
             dram = argDram;
             callStack = argCallStack;
             srcs = argSrc;
-            terminationCode = 0;
+            terminationCode = terminateNormaly;
             return 0;
         }
 
@@ -4068,7 +4068,7 @@ namespace FXKernel
                 terminationCode = terminateNormaly;
                 return;
             }
-            ManagementStatus = 2;
+            ManagementStatus = Kernel.cCPU起動;
             errorMessage = "";
             extIF.CallCPUStartEventFunc(MyUnitNumber);
             pc = stack.ProgramCounter;
@@ -4100,7 +4100,7 @@ namespace FXKernel
                 }
             }
             extIF.CallCPUTermEventFunc(MyUnitNumber);
-            ManagementStatus = 0;
+            ManagementStatus = Kernel.cCPU無効;
             if (errorMessage == "")
             {
                 return;

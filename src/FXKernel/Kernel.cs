@@ -134,11 +134,11 @@ namespace FXKernel
 
 				switch (termCode)
 				{
-					case 0:
+					case Executor.terminateNormaly:
 						if (myCpu[cpu].OutputString != "") resultString = myCpu[cpu].OutputString;
 						myCpu[cpu].ManagementStatus = cCPU無効;
 						break;
-					case 5:
+					case Executor.terminateRunProgram:
 						string fileName = myDataStack[cpu].getArgString(0, myDataRam);
 						int CPUNo = myDataStack[cpu].getArgInteger(1, myDataRam);
 						myDataStack[cpu].dropToAnchor();
@@ -218,11 +218,11 @@ namespace FXKernel
 
 		public string GetThisName
 		{
-			get { return "Script language 八咫烏(yatagarasu)"; }
+			get { return Executor.thisName; }
 		}
 		public string GetThisVersion
 		{
-			get { return "0.15:2012/11/04"; }
+			get { return Executor.thisVersion; }
 		}
 
 		public void ExecuteA(int area, int adr)
@@ -286,11 +286,11 @@ namespace FXKernel
 
 				switch (termCode)
 				{
-					case 0:
+					case Executor.terminateNormaly:
 						myCpu[cpu].ManagementStatus = cCPU休止;
 						if (myCpu[cpu].OutputString != "") resultString = myCpu[cpu].OutputString;
 						break;
-					case 5:
+					case Executor.terminateRunProgram:
 						string fileName = myDataStack[cpu].getArgString(0, myDataRam);
 						int CPUNo = myDataStack[cpu].getArgInteger(1, myDataRam);
 						myDataStack[cpu].dropToAnchor();
