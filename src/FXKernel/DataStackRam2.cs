@@ -38,7 +38,7 @@ namespace FXKernel
 				return;
 			}
 			myStack[sp] = new SSymbol("", 1, "(local)");
-			myStack[sp].VarType = (int) VarType.ANCHOR;
+			myStack[sp].VarType = DataType.anchor;
 			sp++;
 			if (sp > spMax) StackOverflow = true;
 
@@ -49,7 +49,7 @@ namespace FXKernel
 			if (sp > 0)
 			{
 				sp--;
-				while (myStack[sp].VarType!=((int) VarType.ANCHOR))
+				while (myStack[sp].VarType!=DataType.anchor)
 				{
 					myStack[sp] = null;
 					sp--;
@@ -77,9 +77,9 @@ namespace FXKernel
 			if (sp > 0)
 			{
 				int spx=sp-1;
-				while (myStack[spx].VarType != ((int) VarType.ANCHOR))
+				while (myStack[spx].VarType != DataType.anchor)
 				{
-					if (myStack[spx].VarType == 9)
+					if (myStack[spx].VarType == DataType.targetObj)
 					{
 						op = spx-1;
 						argumentIx[0] = op;
@@ -97,7 +97,7 @@ namespace FXKernel
 			}
 			else
 			{
-				return (int) VarType.ANCHOR;
+				return DataType.anchor;
 			}
 		}
 
@@ -116,14 +116,14 @@ namespace FXKernel
 					return myStack[ix].VarType;
 				}
 				else
-					return (int) VarType.ANCHOR;
+					return DataType.anchor;
 			}
 		}
 
 		public void pushSystemObject()
 		{
 			myStack[sp] = new SSymbol("", 1, "System");
-			myStack[sp].VarType = 11;
+			myStack[sp].VarType = DataType.systemObj;
 			sp++;
 
 			if (sp > spMax) StackOverflow = true;

@@ -109,9 +109,4 @@ namespace FXKernel
 			}
 		}
 	}
-
-	public enum VarType
-	{
-		ANCHOR = DataType.anchor
-	}
 }
