@@ -65,25 +65,18 @@ namespace FXKernel {
 			int[] propList = bmp.PropertyIdList;//画像の全EXIF情報リストを取得
 			int index;
 			PropertyItem pItem;
-			String buff;
 
 			//撮影日時を取得
 			index = Array.IndexOf(propList, 0x9003);
 			if (index != -1) {
 				try {
 					pItem = bmp.PropertyItems[index];
-					buff = Encoding.ASCII.GetString(pItem.Value, 0, 4);
-					ExifDateYear = buff;
-					buff = Encoding.ASCII.GetString(pItem.Value, 5, 2);
-					ExifDateMonth = buff;
-					buff = Encoding.ASCII.GetString(pItem.Value, 8, 2);
-					ExifDateDay = buff;
-					buff = Encoding.ASCII.GetString(pItem.Value, 11, 2);
-					ExifDateHour = buff;
-					buff = Encoding.ASCII.GetString(pItem.Value, 14, 2);
-					ExifDateMinute = buff;
-					buff = Encoding.ASCII.GetString(pItem.Value, 17, 2);
-					ExifDateSecond = buff;
+					ExifDateYear = Encoding.ASCII.GetString(pItem.Value, 0, 4);
+					ExifDateMonth = Encoding.ASCII.GetString(pItem.Value, 5, 2);
+					ExifDateDay = Encoding.ASCII.GetString(pItem.Value, 8, 2);
+					ExifDateHour = Encoding.ASCII.GetString(pItem.Value, 11, 2);
+					ExifDateMinute = Encoding.ASCII.GetString(pItem.Value, 14, 2);
+					ExifDateSecond = Encoding.ASCII.GetString(pItem.Value, 17, 2);
 					//Dateオブジェクトを生成する
 					ExifDateTime = new DateTime(
 									Convert.ToInt32(ExifDateYear),
@@ -105,18 +98,18 @@ namespace FXKernel {
 			}
 
 			//ISO Speed Ratings
-			index = Array.IndexOf(propList, (int)34855);
+			index = Array.IndexOf(propList, 34855);
 			if (index != -1) {
-				pItem = (PropertyItem)bmp.PropertyItems[index];
-				int iTemp = (int)(pItem.Value[1] * 256) + (int)pItem.Value[0];
+				pItem = bmp.PropertyItems[index];
+				int iTemp = pItem.Value[1] * 256 + pItem.Value[0];
 				ExifISOSpeedRatings = iTemp.ToString();
 			} else {
-				index = Array.IndexOf(propList, (int)41493);
+				index = Array.IndexOf(propList, 41493);
 				if (index != -1) {
-					pItem = (PropertyItem)bmp.PropertyItems[index];
+					pItem = bmp.PropertyItems[index];
 					long A, B;
-					A = (long)(long)(long)((long)pItem.Value[3] * 256 * 256 * 256) + (long)(pItem.Value[2] * 256 * 256) + (long)(pItem.Value[1] * 256) + (long)pItem.Value[0];
-					B = (long)(long)(long)((long)pItem.Value[7] * 256 * 256 * 256) + (long)(pItem.Value[6] * 256 * 256) + (long)(pItem.Value[5] * 256) + (long)pItem.Value[4];
+					A = (long)pItem.Value[3] * 256 * 256 * 256 + pItem.Value[2] * 256 * 256 + pItem.Value[1] * 256 + pItem.Value[0];
+					B = (long)pItem.Value[7] * 256 * 256 * 256 + pItem.Value[6] * 256 * 256 + pItem.Value[5] * 256 + pItem.Value[4];
 					if (A > B) {
 						ExifISOSpeedRatings = (A/B).ToString("0");
 					} else {
@@ -128,12 +121,12 @@ namespace FXKernel {
 			}
 
 			//Exposure Time
-			index = Array.IndexOf(propList, (int)33434);
+			index = Array.IndexOf(propList, 33434);
 			if (index != -1) {
-				pItem = (PropertyItem)bmp.PropertyItems[index];
+				pItem = bmp.PropertyItems[index];
 				long A, B;
-				A = (long)(long)(long)((long)pItem.Value[3] * 256 * 256 * 256) + (long)(pItem.Value[2] * 256 * 256) + (long)(pItem.Value[1] * 256) + (long)pItem.Value[0];
-				B = (long)(long)(long)((long)pItem.Value[7] * 256 * 256 * 256) + (long)(pItem.Value[6] * 256 * 256) + (long)(pItem.Value[5] * 256) + (long)pItem.Value[4];
+				A = (long)pItem.Value[3] * 256 * 256 * 256 + pItem.Value[2] * 256 * 256 + pItem.Value[1] * 256 + pItem.Value[0];
+				B = (long)pItem.Value[7] * 256 * 256 * 256 + pItem.Value[6] * 256 * 256 + pItem.Value[5] * 256 + pItem.Value[4];
 				if (A > B) {
 					ExifExposureTime = (A/B).ToString("0");
 				} else {
@@ -144,31 +137,31 @@ namespace FXKernel {
 			}
 
 			//Camera Model
-			index = Array.IndexOf(propList, (int)272);
+			index = Array.IndexOf(propList, 272);
 			if (index != -1) {
-				pItem = (PropertyItem)bmp.PropertyItems[index];
+				pItem = bmp.PropertyItems[index];
 				ExifModel = Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0').ToUpper();
 			} else {
 				ExifModel = "N/A";
 			}
 
 			//Manufacturer
-			index = Array.IndexOf(propList, (int)271);
+			index = Array.IndexOf(propList, 271);
 			if (index != -1) {
-				pItem = (PropertyItem)bmp.PropertyItems[index];
+				pItem = bmp.PropertyItems[index];
 				ExifMaker = Encoding.ASCII.GetString(pItem.Value).TrimEnd('\0').ToUpper();
 			} else {
 				ExifMaker = "N/A";
 			}
 
 			//F Number
-			index = Array.IndexOf(propList, (int)33437);
+			index = Array.IndexOf(propList, 33437);
 			if (index != -1) {
-				pItem = (PropertyItem)bmp.PropertyItems[index];
+				pItem = bmp.PropertyItems[index];
 				long A, B;
-				A = (long)(long)(long)((long)pItem.Value[3] * 256 * 256 * 256) + (long)(pItem.Value[2] * 256 * 256) + (long)(pItem.Value[1] * 256) + (long)pItem.Value[0];
-				B = (long)(long)(long)((long)pItem.Value[7] * 256 * 256 * 256) + (long)(pItem.Value[6] * 256 * 256) + (long)(pItem.Value[5] * 256) + (long)pItem.Value[4];
-				ExifFNumber = (double)A / (double)B;
+				A = (long)pItem.Value[3] * 256 * 256 * 256 + pItem.Value[2] * 256 * 256 + pItem.Value[1] * 256 + pItem.Value[0];
+				B = (long)pItem.Value[7] * 256 * 256 * 256 + pItem.Value[6] * 256 * 256 + pItem.Value[5] * 256 + pItem.Value[4];
+				ExifFNumber = (double)A / B;
 				ExifFNumberStr = ExifFNumber.ToString("0.0");
 			} else {
 				ExifFNumberStr = "N/A";
