@@ -333,8 +333,8 @@ namespace FXKernel
 			else {
 				myWordTable[myMaxUse++]=new SSymbol("", DataType.kMEMORY, "(local)"); // 管理属性だけ書き入る
 				int for_return=myMaxUse;
-				DataOfHeapManagement tinyok=new DataOfHeapManagement(myMaxUse, myMaxUse+size-1);
-				myWordTable[for_return-1].VarSet(tinyok, false);
+				DataOfHeapManagement mng=new DataOfHeapManagement(myMaxUse, myMaxUse+size-1);
+				myWordTable[for_return-1].VarSet(mng, false);
 				myMaxUse+=size;
 				return(for_return);
 			}
@@ -365,10 +365,10 @@ namespace FXKernel
 				return(-1);  // toAddressのobjectが存在しない
 			}
 			else if (myWordTable[baseAddr-1].VarType==DataType.kMEMORY) {
-				DataOfHeapManagement fo=myWordTable[baseAddr-1].GetHeapManagement();
-				if (fo==null) ;
+				DataOfHeapManagement mng=myWordTable[baseAddr-1].GetHeapManagement();
+				if (mng==null) ;
 				else {
-					for (int i=fo.heapStart; i<=fo.heapEnd; i++) {
+					for (int i=mng.heapStart; i<=mng.heapEnd; i++) {
 						if (myWordTable[i]==null) continue;
 						myWordTable[i].Dispose();
 						myWordTable[i]=null; // 空き領域として、回収する。

@@ -168,26 +168,26 @@ namespace FXKernel {
 				if(itemName=="(:") {
 					itemName=lp.GetWord();
 					typeName = lp.GetWord();
-					int aeg = dram.ExtendStack(baseadr);
-					if(aeg < 0) {
+					int argAddress = dram.ExtendStack(baseadr);
+					if(argAddress < 0) {
 						errorMessage = itemName+":"+typeName+" 関数'"+funcName+"'の引数定義/ 型名に誤りがあるか、変数はこれ以上割り当てできません。";
 						return 2;
 					}
-					if(dram.AssignVariable(aeg,itemName,typeName)<0) {
+					if(dram.AssignVariable(argAddress,itemName,typeName)<0) {
 						errorMessage = itemName+":"+typeName+" 関数'"+funcName+"'の引数定義/ 変数はこれ以上割り当てできません。";
 						return 3;
 					}
 					ram.programAdd(ProgramRam.cmdAssignValue);
-					if(baseadr < aeg) {
-						ram.programAdd(aeg - baseadr);
+					if(baseadr < argAddress) {
+						ram.programAdd(argAddress - baseadr);
 					}else {
 						errorMessage = "引数定義エラー。";
 						return 3;
 					}
 					ram.programAdd(DataType.GetTypeCode(typeName));
-					InsertComment(ram,"Argument value '"+itemName+"' allocated. Base="+baseadr.ToString()+":Ofs="+(aeg - baseadr).ToString());
+					InsertComment(ram,"Argument value '"+itemName+"' allocated. Base="+baseadr.ToString()+":Ofs="+(argAddress - baseadr).ToString());
 					ram.programAdd(ProgramRam.cmdTfrArgInternal);
-					ram.programAdd(aeg - baseadr);
+					ram.programAdd(argAddress - baseadr);
 					itemName = lp.GetWord();
 					if(itemName != "):") {
 						errorMessage = " 関数'"+funcName+"'の定義/【未対応】対応していない書式です。";
@@ -196,17 +196,17 @@ namespace FXKernel {
 				}else {
 					// （名前なしパターンの引数定義
 					typeName = "Any";
-					int aeg = dram.SerchVarName(itemName);
-					if(aeg == -1) {
-						aeg = dram.AssignVariable(itemName,typeName,this.componentName);
+					int argAddress = dram.SerchVarName(itemName);
+					if(argAddress == -1) {
+						argAddress = dram.AssignVariable(itemName,typeName,this.componentName);
 					}
-					if(aeg < 0) {
+					if(argAddress < 0) {
 						errorMessage = itemName+":"+typeName+" 関数'"+funcName+"'の引数定義/ 型名に誤りがあるか、変数はこれ以上割り当てできません。";
 						return 2;
 					}
 					ram.programAdd(ProgramRam.cmdAssignValue);
-					if(baseadr < aeg) {
-						ram.programAdd(aeg - baseadr);
+					if(baseadr < argAddress) {
+						ram.programAdd(argAddress - baseadr);
 					}else {
 						errorMessage = "引数定義エラー。";
 						return 3;
@@ -670,31 +670,31 @@ namespace FXKernel {
 			return 1;
 		}
 		private bool isIntNumeric(string st) {
-			bool regist = true;
+			bool valid = true;
 			int length = st.Length;
 			for(int i = 0 ; i < length ; i++ ) {
-				regist &= char.IsDigit(st,i);
+				valid &= char.IsDigit(st,i);
 			}
-			return regist;
+			return valid;
 		}
 		private bool isRealNumeric(string st) {
 			char chr;
-			bool regist = true;
-			bool sp = false;
-			bool regist2=false;
+			bool valid = true;
+			bool hasPoint = false;
+			bool hasDigit=false;
 			int length = st.Length;
 			for(int i = 0 ; i < length ; i ++ ) {
 				chr = st[i];
 				if(char.IsDigit(st,i)) {
-					regist2 = true;
+					hasDigit = true;
 				}else if(chr == '.') {
-					sp = true;
+					hasPoint = true;
 				}else {
-					regist = false;
+					valid = false;
 					break;
 				}
 			}
-			return regist&sp&regist2;
+			return valid&hasPoint&hasDigit;
 		}
 	}
 	/// <summary>

@@ -94,7 +94,7 @@ namespace FXKernel
 			int tn;
 			string before = "";
 			string command = "";
-			string bbb = "";
+			string defineTarget = "";
 			fb.clear();
 			while( wd != "[EOL]" )
 			{
@@ -103,7 +103,7 @@ namespace FXKernel
 				{
 					case "+":
 						if (before == "定義対象")
-							fb.addItem( bbb );
+							fb.addItem( defineTarget );
 						if (before == "演算子" | before == ":演算子")
 						{
 							tn = 2;
@@ -125,7 +125,7 @@ namespace FXKernel
 						break;
 					case "-":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						if (before == "演算子" | before == ":演算子" | before == "開き括弧" | before == "関数")
 						{
 							tn = 2;
@@ -150,7 +150,7 @@ namespace FXKernel
 					case "・":
 					case "×":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 4;
 						if (functionstack.SignOfTop() == "*")
 							functionstack.ArgumentCountUp();
@@ -165,7 +165,7 @@ namespace FXKernel
 					case "／":
 					case "÷":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 4;
 						if (functionstack.SignOfTop() == "/")
 							functionstack.ArgumentCountUp();
@@ -178,7 +178,7 @@ namespace FXKernel
 						break;
 					case ".":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 1;
 						dropOperator(fb, tn);
 						functionstack.Push(wd, tn , 2);
@@ -189,7 +189,7 @@ namespace FXKernel
 						if (before == "定義対象")
 						{
 							fb.addItem("@var");
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						}
 						tn = 1;
 						dropOperator(fb, tn);
@@ -209,7 +209,7 @@ namespace FXKernel
 					case "LT":
 					case "LE":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 7;
 						if (functionstack.SignOfTop() == wd)
 							functionstack.ArgumentCountUp();
@@ -224,7 +224,7 @@ namespace FXKernel
 					case "==":
 					case "＝":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 8;
 						if (functionstack.SignOfTop() == wd)
 							functionstack.ArgumentCountUp();
@@ -240,7 +240,7 @@ namespace FXKernel
 					case "=/=":
 					case "≠":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 8;
 						dropOperator(fb, tn);
 						functionstack.Push(wd, tn , 2);
@@ -249,7 +249,7 @@ namespace FXKernel
 					case "AND":
 					case "∧":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 12;
 						dropOperator(fb, tn);
 						functionstack.Push(wd, tn , 2);
@@ -258,7 +258,7 @@ namespace FXKernel
 					case "OR":
 					case "∨":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 13;
 						dropOperator(fb, tn);
 						functionstack.Push(wd, tn , 2);
@@ -268,7 +268,7 @@ namespace FXKernel
 						if (before == "定義対象")
 						{
 							fb.addItem("@const var");
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						}
 						tn = 15;
 						dropOperator(fb, tn);
@@ -277,7 +277,7 @@ namespace FXKernel
 						break;
 					case ":=":
 						if (before == "定義対象")
-							fb.addItem( bbb );
+							fb.addItem( defineTarget );
 						tn = 15;
 						dropOperator(fb, tn);
 						functionstack.Push(wd, tn , 2);
@@ -285,7 +285,7 @@ namespace FXKernel
 						break;
 					case "←":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 15;
 						dropOperator(fb, tn);
 						functionstack.Push(wd, tn , 2);
@@ -293,7 +293,7 @@ namespace FXKernel
 						break;
 					case "#":
 						if (before == "定義対象")
-							fb.addItem(bbb);
+							fb.addItem(defineTarget);
 						tn = 14;
 						dropOperator(fb, tn);
 						functionstack.Push(wd, tn , 2);
@@ -315,7 +315,7 @@ namespace FXKernel
 						else if (before == "定義対象")
 						{
 							fb.addItem("@def func");
-							functionstack.Push(bbb,5,90);
+							functionstack.Push(defineTarget,5,90);
 							functionstack.ToFunctionsP();
 							fb.addOperator("[ 未解決");
 						}
@@ -517,7 +517,7 @@ namespace FXKernel
 								// 文の先頭に来たら変数定義文
 								// FormulaBuffer に送らない．
 								before = "定義対象";
-								bbb = wd;
+								defineTarget = wd;
 							}
 							else
 							{
