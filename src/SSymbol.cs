@@ -262,16 +262,13 @@ namespace FXKernel
 			else {
 				FixedConst=vLocked;
 				if (myVarType==DataType.kCOLOR) {
-					int b=blue;
-					int e=green;
-					int g=red;
-					if (b<0) b=0;
-					if (b>255) b=255;
-					if (e<0) e=0;
-					if (e>255) e=255;
-					if (g<0) g=0;
-					if (g>255) g=255;
-					((DataOfColor)obj).colorValue=Color.FromArgb(g, e, b);
+					if (blue<0) blue=0;
+					if (blue>255) blue=255;
+					if (green<0) green=0;
+					if (green>255) green=255;
+					if (red<0) red=0;
+					if (red>255) red=255;
+					((DataOfColor)obj).colorValue=Color.FromArgb(red, green, blue);
 					return(DataType.ResultOK);
 				}
 				else {
@@ -340,8 +337,7 @@ namespace FXKernel
 		}
 		public int Generation(DataOfRange r) {
 			if (myVarType==DataType.kGENERATOR) {
-				DataOfGenerator fo=new DataOfGenerator(r);
-				obj=fo;
+				obj=new DataOfGenerator(r);
 				return(DataType.ResultOK);
 			}
 			else return(DataType.ResultTypeError);
