@@ -1857,8 +1857,7 @@ namespace FXKernel
                 g = stack.getArgInteger(2, dram);
                 r = stack.getArgInteger(3, dram);
                 stack.dropToAnchor();
-                Color c=new Color();
-                c= Color.FromArgb(r, g, b);
+                Color c= Color.FromArgb(r, g, b);
                 dram[iv].VarSet(c, false);
                 return true;
             }
@@ -3637,20 +3636,20 @@ namespace FXKernel
         private bool cmdToInteger()
         {
             String Str = "toInteger";
-            int Str1 = 0;
+            int iValue = 0;
             int t0=stack.getTargetObjectType(Str);
             string s;
             int iv;
             switch (t0)
             {
             case DataType.Integer:
-                Str1=stack.getArgInteger(0, dram);
+                iValue=stack.getArgInteger(0, dram);
                 break;
             case DataType.String:
                 s=stack.getArgString(0,dram);
                 try
                 {
-                    Str1 = Convert.ToInt32(s);
+                    iValue = Convert.ToInt32(s);
                 }
                 catch(Exception)
                 {
@@ -3659,7 +3658,7 @@ namespace FXKernel
                 }
                 break;
             case DataType.Double:
-                Str1=(int)stack.getArgDouble(0,dram);
+                iValue=(int)stack.getArgDouble(0,dram);
                 break;
             case DataType.VarSymbol:
                 iv=stack.getArgVarIx(0);
@@ -3667,12 +3666,12 @@ namespace FXKernel
                 switch(t0)
                 {
                 case DataType.Integer:
-                    Str1=dram[iv].GetInteger();
+                    iValue=dram[iv].GetInteger();
                     break;
                 case DataType.String:
                     try
                     {
-                        Str1 = Convert.ToInt32(dram[iv].GetString());
+                        iValue = Convert.ToInt32(dram[iv].GetString());
                     }
                     catch(Exception)
                     {
@@ -3681,16 +3680,16 @@ namespace FXKernel
                     }
                     break;
                 case DataType.Double:
-                    Str1 = (int)dram[iv].GetDouble();
+                    iValue = (int)dram[iv].GetDouble();
                     break;
                 }
                 break;
             default:
-                Str1 = 0;
+                iValue = 0;
                 break;
             }
             stack.dropToAnchor();
-            stack.pushInteger(Str1);
+            stack.pushInteger(iValue);
             
             return true;
         }
@@ -4061,7 +4060,7 @@ namespace FXKernel
 
         public void exec()
         {
-            int Rsult=0;
+            int cmd=0;
             bool cont = true;
             if (!Enabled)
             {
@@ -4074,7 +4073,7 @@ namespace FXKernel
             pc = stack.ProgramCounter;
             while (cont)
             {
-                Rsult = pram.fetch(pc++);
+                cmd = pram.fetch(pc++);
                 if (pram.OperationError)
                 {
                     terminationCode = terminateMemoryProtected;
@@ -4089,14 +4088,14 @@ namespace FXKernel
                     cont = false;
                     break;
                 }
-                if (Rsult < 0 || Rsult >= 200)
+                if (cmd < 0 || cmd >= 200)
                 {
                     cont = false;
                     errorMessage += "不正な処理を実行しました。PC=" + pc.ToString();
                 }
                 else
                 {
-                    cont = cmdtbl[Rsult].Invoke();
+                    cont = cmdtbl[cmd].Invoke();
                 }
             }
             extIF.CallCPUTermEventFunc(MyUnitNumber);
@@ -4105,7 +4104,7 @@ namespace FXKernel
             {
                 return;
             }
-            terminationCode = Rsult;
+            terminationCode = cmd;
             
         }
     }

@@ -368,7 +368,7 @@ namespace FXKernel
 				FormulaBuffer fbc;
 				fbc = new FormulaBuffer();
 				fbc.clear();
-				exPsr.Persing(lp, fbc, (FullWord) myDataRam);
+				exPsr.Persing(lp, fbc, myDataRam);
 				result = cg.Generate(fbc, myPgmRam[area], myDataRam, 1);
 				if (result != 1)
 				{
@@ -435,12 +435,12 @@ namespace FXKernel
 		public int LoadSource(string sourceProgramName, int area)
 		{
 			int ch;
-			int files;
+			int lineCount;
 			if (sourceProgramName.StartsWith("http:", StringComparison.Ordinal))
 			{
 				myPgmSrc[area] = new SourceStacker();
 				myPgmSrc[area].SourceFileName = sourceProgramName;
-				files = 0;
+				lineCount = 0;
 
 				WebClient wc = new WebClient();
 				Stream st = wc.OpenRead(sourceProgramName);
@@ -454,7 +454,7 @@ namespace FXKernel
 					{
 						myPgmSrc[area].AddLine(line);
 						line = "";
-						files++;
+						lineCount++;
 					}
 					else if (ch == 13)
 						continue;
@@ -463,7 +463,7 @@ namespace FXKernel
 					
 				}
 				st.Close();
-				if (files == 0) return 1;
+				if (lineCount == 0) return 1;
 
 			}
 			else
@@ -531,7 +531,7 @@ namespace FXKernel
 				lp.clear();
 				lp.SetLine(s);
 				fb.clear();
-				exPsr.Persing(lp, fb, (FullWord) myDataRam);
+				exPsr.Persing(lp, fb, myDataRam);
 				cg.Generate(fb, myPgmRam[area], myDataRam, lp.LineCount);
 				if (cg.errorMessage != "")
 				{
