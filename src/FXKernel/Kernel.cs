@@ -116,6 +116,8 @@ namespace FXKernel
 
 			if (cpu == -1)
 			{
+				resultString = "空いているCPUがありません。";
+				ErrorMessage = resultString;
 				return;
 			}
 			myCpu[cpu].InputString = inputString;
@@ -125,7 +127,7 @@ namespace FXKernel
 			myDataStack[cpu].ProgramCounter = adr;
 			
 			myCallStack[cpu] = new CallStack();
-			myCpu[cpu].HoldArgs(myPgmRam[area], myDataStack[cpu], myDataRam, myCallStack[cpu], myPgmSrc[cpu]);
+			myCpu[cpu].HoldArgs(myPgmRam[area], myDataStack[cpu], myDataRam, myCallStack[cpu], myPgmSrc[area]);
 			
 			if (atomic)
 			{
@@ -442,27 +444,28 @@ namespace FXKernel
 				myPgmSrc[area].SourceFileName = sourceProgramName;
 				lineCount = 0;
 
-				WebClient wc = new WebClient();
-				Stream st = wc.OpenRead(sourceProgramName);
-
-				ch = 0;
-				string line = "";
-				while (ch != -1)
+				using (WebClient wc = new WebClient())
+				using (StreamReader st = new StreamReader(wc.OpenRead(sourceProgramName), System.Text.Encoding.Default))
 				{
-					ch = st.ReadByte();
-					if (ch == 10 || ch == -1)
+					ch = 0;
+					string line = "";
+					while (ch != -1)
 					{
-						myPgmSrc[area].AddLine(line);
-						line = "";
-						lineCount++;
+						ch = st.Read();
+						if (ch == 10 || ch == -1)
+						{
+							myPgmSrc[area].AddLine(line);
+							line = "";
+							lineCount++;
+						}
+						else if (ch == 13)
+							continue;
+						else
+							line = line + System.Convert.ToChar(ch);
+
 					}
-					else if (ch == 13)
-						continue;
-					else
-						line = line + System.Convert.ToChar(ch);
-					
+					st.Close();
 				}
-				st.Close();
 				if (lineCount == 0) return 1;
 
 			}
@@ -541,6 +544,11 @@ namespace FXKernel
 				}
 			}
 			myPgmSrc[area].Close();
+			if (cg.errorMessage != "")
+			{
+				myCpu[area].ManagementStatus = cCPU無効;
+				return 1;
+			}
 
 			myCpu[area].Enabled = true;
 			myCpu[area].ManagementStatus = cCPU起動;

@@ -83,6 +83,35 @@ namespace FXKernel.Tests
 		}
 
 		[Fact]
+		public void ACompileErrorLeavesNothingToCall()
+		{
+			ScriptHost host = new ScriptHost();
+			host.k.setSource(1, "run() : void =\n  print(\"before\")\n  print(undefinedName)\nend\n");
+			int compiled = 0;
+			Assert.Equal(new[] { "Initial load" }, ScriptHost.ClosingMessageBoxes(() => compiled = host.k.DoCompile(1)));
+			Assert.Equal(1, compiled);
+			Assert.Equal(-1, host.k.call("run", true));
+			Assert.Empty(host.output);
+		}
+
+		[Fact]
+		public void CallWithEveryCPUBusyIsAnError()
+		{
+			ScriptHost host = new ScriptHost();
+			// a program in each of the ten areas keeps its CPU
+			for (int ix = 0; ix < 10; ix++)
+			{
+				host.k.setSource(ix, ix == 1 ? "run() : void =\n  print(1)\nend\n" : "(* empty *)");
+				host.k.DoCompile(ix);
+			}
+			int result = 0;
+			Assert.Equal(new[] { "実行エラー" }, ScriptHost.ClosingMessageBoxes(() => result = host.k.call("run", true)));
+			Assert.Equal(-1, result);
+			Assert.Equal("空いているCPUがありません。", host.k.ErrorMessage);
+			Assert.Empty(host.output);
+		}
+
+		[Fact]
 		public void CallOnItsOwnThreadRunsTheEntry()
 		{
 			ScriptHost host = new ScriptHost();
@@ -134,8 +163,8 @@ namespace FXKernel.Tests
 				for (int ix = 0; ix < 2; ix++)
 				{
 					HttpListenerContext c = server.GetContext();
-					byte[] body = Encoding.ASCII.GetBytes(c.Request.Url.AbsolutePath.EndsWith("hello.txt")
-						? "run() : void =\r\n  print(\"over http\")\r\nend\r\n" : "missing");
+					byte[] body = Encoding.UTF8.GetBytes(c.Request.Url.AbsolutePath.EndsWith("hello.txt")
+						? "run() : void =\r\n  print(\"over http 八咫烏\")\r\nend\r\n" : "missing");
 					c.Response.OutputStream.Write(body, 0, body.Length);
 					c.Response.Close();
 				}
@@ -147,7 +176,7 @@ namespace FXKernel.Tests
 				Assert.Equal(0, host.k.LoadSource(site + "hello.txt", 1));
 				host.k.DoCompile(1);
 				host.k.call("run", true);
-				Assert.Equal(new[] { "over http" }, host.output);
+				Assert.Equal(new[] { "over http 八咫烏" }, host.output);
 
 				host.k.DownloadSite = site;
 				string file = ScriptHost.TempFile("");

@@ -2,7 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using FXKernel;
+using Xunit;
+
+// A MessageBox on Mono disables the other open windows, and libgdiplus lays out text on one thread at a time:
+// the tests run one after another
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace FXKernel.Tests
 {
@@ -59,6 +65,30 @@ namespace FXKernel.Tests
 			bool ended = calling.Join(10000);
 			if (error != null) throw new Exception("the script failed", error);
 			return ended;
+		}
+
+		// Runs the action on its own thread and closes each MessageBox that it shows (Mono's MessageBoxForm):
+		// the captions of those, once the action ends
+		public static List<string> ClosingMessageBoxes(Action action)
+		{
+			List<string> captions = new List<string>();
+			Thread acting = new Thread(() => action());
+			acting.IsBackground = true;
+			acting.Start();
+			for (int ix = 0; ix < 100 && !acting.Join(100); ix++)
+			{
+				List<Form> shown = new List<Form>();
+				foreach (Form f in Application.OpenForms)
+				{
+					if (f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated) shown.Add(f);
+				}
+				foreach (Form f in shown)
+				{
+					captions.Add(f.Text);
+					f.Invoke(new Action(f.Close));
+				}
+			}
+			return captions;
 		}
 
 		public static string TempFile(string extension)
