@@ -327,7 +327,7 @@ namespace FXKernel
 		}
 
 		public int AllocStack(int size) {
-			if (myAreaSize < myMaxUse+size) {
+			if (myAreaSize <= myMaxUse+size) {
 				return(-1);  // スタック領域をオーバーフロー
 			}
 			else {
@@ -384,7 +384,7 @@ namespace FXKernel
 		}
 	
 		public int AssignVariable(int baseIx, int offset, int dType, string componentName) {
-			if (myAreaSize < (myMaxUse+offset)) {
+			if (myAreaSize <= (baseIx+offset)) {
 				return(-1);  // オーバーフロー
 			}
 			else {

@@ -826,7 +826,7 @@ namespace FXKernel {
 					mainObjectValue[sp] = new DataOfRange(); 
 					((DataOfRange) mainObjectValue[sp]).startCount = i1;
 					((DataOfRange) mainObjectValue[sp]).endCount = i1+c1;
-					((DataOfRange) mainObjectValue[sp]).seqMode = 0;
+					((DataOfRange) mainObjectValue[sp]).seqMode = seqMode;
 					sp += 1;
 					if(sp>mySPUseMax) mySPUseMax = sp;
 					if(sp>=spMax) {

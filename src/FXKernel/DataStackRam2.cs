@@ -40,7 +40,11 @@ namespace FXKernel
 			myStack[sp] = new SSymbol("", 1, "(local)");
 			myStack[sp].VarType = DataType.anchor;
 			sp++;
-			if (sp > spMax) StackOverflow = true;
+			if (sp >= spMax)
+			{
+				OperationError = true;
+				StackOverflow = true;
+			}
 
 		}
 
@@ -126,7 +130,11 @@ namespace FXKernel
 			myStack[sp].VarType = DataType.systemObj;
 			sp++;
 
-			if (sp > spMax) StackOverflow = true;
+			if (sp >= spMax)
+			{
+				OperationError = true;
+				StackOverflow = true;
+			}
 		}
 
 	}

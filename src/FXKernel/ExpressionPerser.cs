@@ -131,6 +131,7 @@ namespace FXKernel
 							tn = 2;
 							dropOperator(fb, tn);
 							functionstack.Push("- [単項]", tn+3, 1);
+							before = "演算子";
 						}
 						else
 						{

@@ -226,6 +226,27 @@ namespace FXKernel.Tests
 			for (int ix = 0; ix < 127; ix++) values.pushAnchor();
 			values.pushInteger(1);
 			Assert.True(values.OperationError);
+			DataStackRam2 objects = new DataStackRam2();
+			for (int ix = 0; ix < 127; ix++) objects.pushAnchor();
+			Assert.False(objects.OperationError);
+			objects.pushSystemObject();
+			Assert.True(objects.OperationError);
+			ScriptHost host = new ScriptHost();
+			host.Run("f(n:Integer) : Integer = f(n + 1)");
+			Assert.StartsWith("実行時エラー：(2)スタックオーバーフロー", host.Run("print(f(1))"));
+		}
+
+		[Fact]
+		public void LocalFramesStayInsideTheSymbolTable()
+		{
+			FullWord table = new FullWord(new SSymbol("", DataType.kINTVAL, ""));
+			int outer = table.AllocStack(1);
+			int free = table.Size - outer - 1;
+			// the frame's header takes a slot of its own
+			Assert.Equal(-1, table.AllocStack(free));
+			Assert.Equal(0, table.AssignVariable(outer, 1, DataType.kINTVAL, "(local)"));
+			Assert.Equal(0, table.AssignVariable(outer, table.Size - 1 - outer, DataType.kINTVAL, "(local)"));
+			Assert.Equal(-1, table.AssignVariable(outer, table.Size - outer, DataType.kINTVAL, "(local)"));
 		}
 
 		[Fact]
