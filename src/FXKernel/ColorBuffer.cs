@@ -332,6 +332,7 @@ namespace FXKernel
 			if (img == null) return;
 			Dispose();
 			bmp = new Bitmap(img);
+			img.Dispose();
 		}
 
 		public void setToClipboard()

@@ -47,6 +47,7 @@ namespace FXKernel {
 			ExifDateHour = "00";
 			ExifDateMinute = "00";
 			ExifDateSecond = "00";
+			ExifDateTime = DateTime.MinValue;
 			ExifISOSpeedRatings = "N/A";
 			ExifExposureTime = "N/A";
 			ExifModel = "N/A";
@@ -65,6 +66,7 @@ namespace FXKernel {
 			int[] propList = bmp.PropertyIdList;//画像の全EXIF情報リストを取得
 			int index;
 			PropertyItem pItem;
+			Clear(); //前の画像のEXIF情報を残さない
 
 			//撮影日時を取得
 			index = Array.IndexOf(propList, 0x9003);
@@ -128,9 +130,9 @@ namespace FXKernel {
 				A = (long)pItem.Value[3] * 256 * 256 * 256 + pItem.Value[2] * 256 * 256 + pItem.Value[1] * 256 + pItem.Value[0];
 				B = (long)pItem.Value[7] * 256 * 256 * 256 + pItem.Value[6] * 256 * 256 + pItem.Value[5] * 256 + pItem.Value[4];
 				if (A > B) {
-					ExifExposureTime = (A/B).ToString("0");
+					ExifExposureTime = ((double)A/B).ToString("0.##");
 				} else {
-					ExifExposureTime = "1/" + (B/A).ToString("0");
+					ExifExposureTime = "1/" + ((double)B/A).ToString("0.##");
 				}
 			} else {
 				ExifExposureTime = "N/A";

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using FXKernel;
 using Xunit;
@@ -133,6 +134,7 @@ namespace FXKernel.Tests
 			ScriptHost host = new ScriptHost();
 			string file = ScriptHost.TempFile(".png");
 			string file2 = ScriptHost.TempFile(".png");
+			string file3 = ScriptHost.TempFile(".png");
 			host.RunAll(
 				"a : Bitmap", "b : Bitmap",
 				"a := Bitmap(4, 4)", "a.fillColor(Color(50, 150, 250))",
@@ -141,11 +143,14 @@ namespace FXKernel.Tests
 				"a := a - b",
 				"a.save(\"" + file + "\", 0)",
 				"a := 200 - a",
-				"a.save(\"" + file2 + "\", 0)");
+				"a.save(\"" + file2 + "\", 0)",
+				"k : Color", "k.new(300, 100, -5)", "a.fillColor(k)",
+				"a.save(\"" + file3 + "\", 0)");
 			assertRgb(255, 160, 60, pixel(file, 3, 3));
 			assertRgb(155, 60, 0, pixel(file, 0, 0));
 			assertRgb(0, 40, 140, pixel(file2, 3, 3));
 			assertRgb(45, 140, 200, pixel(file2, 0, 0));
+			assertRgb(0, 100, 255, pixel(file3, 0, 0));
 		}
 
 		[Fact]
@@ -161,6 +166,31 @@ namespace FXKernel.Tests
 				"print(p.exifExposureTime())",
 				"print(p.exifDateTime())",
 				"print(p.width())"));
+		}
+
+		[Fact]
+		public void ExifIsReadAnewForEachImage()
+		{
+			EXIFData exif = new EXIFData();
+			using (Bitmap b = new Bitmap(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data", "exif.jpg")))
+			{
+				exif.GetData(b);
+				PropertyItem time = b.GetPropertyItem(33434);
+				time.Value = new byte[] { 8, 0, 0, 0, 10, 0, 0, 0 };
+				b.SetPropertyItem(time);
+				exif.GetData(b);
+				Assert.Equal("1/1.25", exif.ExifExposureTime);
+				time.Value = new byte[] { 15, 0, 0, 0, 10, 0, 0, 0 };
+				b.SetPropertyItem(time);
+				exif.GetData(b);
+				Assert.Equal("1.5", exif.ExifExposureTime);
+			}
+			using (Bitmap plain = new Bitmap(4, 4))
+			{
+				exif.GetData(plain);
+			}
+			Assert.Equal("0000", exif.ExifDateYear);
+			Assert.Equal(System.DateTime.MinValue, exif.ExifDateTime);
 		}
 
 		[Fact]
