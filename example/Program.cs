@@ -18,7 +18,7 @@ namespace FXKernelExample
 		[STAThread]
 		public static int Main(string[] args)
 		{
-			if (args.Length == 0)
+			if (args.Length == 0 || (args[0] != "--console" && args[0].StartsWith("--") && args.Length < 2))
 			{
 				Console.WriteLine("usage: FXKernelExample script [entry] | --console | --editor script | --browser script");
 				return 2;
@@ -29,7 +29,7 @@ namespace FXKernelExample
 			k.SetDelegateControlSetStringValue((name, text) => { controls[name] = text; return 0; });
 			k.SetDelegateControlGetStringValue(name => controls.ContainsKey(name) ? controls[name] : "");
 			k.SetDelegateControlSetIntegerValue((name, n) => { controls[name] = n.ToString(); return 0; });
-			k.SetDelegateControlGetIntegerValue(name => controls.ContainsKey(name) ? int.Parse(controls[name]) : 0);
+			k.SetDelegateControlGetIntegerValue(name => { int n; return controls.ContainsKey(name) && int.TryParse(controls[name], out n) ? n : 0; });
 			k.SetDelegateMenuItemAdd((name, caption, funcName) => { Console.WriteLine("menu item added to " + name + ": " + caption + " -> " + funcName); return 0; });
 			k.SetDelegateCPUStartEvent(unit => 0);
 			k.SetDelegateCPUTermEvent(unit => 0);
