@@ -1857,14 +1857,7 @@ namespace FXKernel
                 g = stack.getArgInteger(2, dram);
                 r = stack.getArgInteger(3, dram);
                 stack.dropToAnchor();
-                if (b < 0) b = 0;
-                if (b > 255) b = 255;
-                if (g < 0) g = 0;
-                if (g > 255) g = 255;
-                if (r < 0) r = 0;
-                if (r > 255) r = 255;
-                Color c= Color.FromArgb(r, g, b);
-                dram[iv].VarSet(c, false);
+                dram[iv].VarSet(b, g, r, false);
                 return true;
             }
             setErrorMessage(fnc, "オブジェクトが指定されていません。");
